@@ -1,4 +1,3 @@
-using CodeBureau.Views;
 using GalaSoft.MvvmLight.Messaging;
 using Reachability;
 using System;
@@ -16,9 +15,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using ZenneTia.TordaBex.Optimize.Droid;
 using ZenneTia.TordaBex.Optimize.Shared;
-using Android.Shabados.Sbb.Activities;
-using Android.Shabados.Sbb.Adapters;
-using InteractiveListDemo;
 using GalaSoft.MvvmLight;
 
 

@@ -4,7 +4,6 @@ using Firebase.Iid;
 using Android.Util;
 using Android.Runtime;
 using Android.Content;
-using ZenneTia.TordaBex.Optimize.Shared.Helpers;
 
 namespace ZenneTia.TordaBex.Optimize.Droid
 {

@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics.Drawables;
 using ZenneTia.TordaBex.Optimize.Shared;
+using ZenneTia.TordaBex.Optimize.Shared.ViewModel;
 using Android.Content;
 using System;
 using Android.Graphics;
@@ -100,7 +101,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 if (IsOnline())
                 {
                     ZenneTia.TordaBex.Optimize.Shared.App.NetworkStatus = true;
-                    Locator Locator = App.Locator;
+                    ViewModelLocator Locator = App.Locator;
                     MainViewModel vm = Locator.Main;
                     // Each switch to online resends offline time entries for the stored user; with
                     // no stored user, both keys fall back to empty strings.

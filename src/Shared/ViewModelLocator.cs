@@ -1,6 +1,8 @@
+using System;
+using System.Collections.Generic;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ZenneTia.TordaBex.Optimize.Shared.ViewModel;
 
 namespace ZenneTia.TordaBex.Optimize.Shared
@@ -13,7 +15,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// </summary>
         public ViewModelLocator()
         {
-            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            ServiceLocator.SetLocatorProvider(() => new SimpleIocServiceLocator());
             SimpleIoc.Default.Register<MainViewModel>();
             SimpleIoc.Default.Register<LoginViewModel>();
             SimpleIoc.Default.Register<TimeEntryViewModel>();
@@ -93,5 +95,16 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         {
             
         }
+    }
+
+    /// <summary>
+    /// SimpleIoc of MvvmLightLibsStd10 no longer implements IServiceLocator, so this hands the
+    /// locator's calls to it.
+    /// </summary>
+    class SimpleIocServiceLocator : ServiceLocatorImplBase
+    {
+        protected override object DoGetInstance(Type serviceType, string key) => SimpleIoc.Default.GetInstance(serviceType, key);
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => SimpleIoc.Default.GetAllInstances(serviceType);
     }
 }

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ZenneTia.TordaBex.Optimize.RestService;
-using ZenneTia.TordaBex.Optimize.Shared.Collections;
 
 
 namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel

@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ZenneTia.TordaBex.Optimize.RestService;
-using ZenneTia.TordaBex.Optimize.RestRequest;
 
 namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
 {

@@ -13,6 +13,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Interfaces
 
     /// <summary>
     /// TapLockMixin variables
+    /// Because this is a struct, the property returns a copy; set Locked by assigning the whole
+    /// value back.
     /// </summary>
     public struct TapLockMixinVars
     {
