@@ -78,7 +78,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
 
 									StringBuilder sbURI = new StringBuilder();
-                                    sbURI.Append("http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=");
+                                    sbURI.Append(Constants.Trirriga_API_URL);
                                     sbURI.Append("validateUser");
                                     sbURI.Append("&USERNAME=");
                                     sbURI.Append(Uri.EscapeDataString(uName));

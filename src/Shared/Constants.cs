@@ -10,12 +10,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         public static string Sync_Date_Format = "MM/dd/yyyy HH:mm:ss";
         public static string Tririga_Date_Format = "MM/dd/yyyy";
 
-        public const string Trirriga_API_URL = "http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=";
+        public static readonly string Server_URL = Environment.GetEnvironmentVariable("OPTIMIZE_SERVER_URL") ?? "http://203.0.113.10:8001/";
+        public static readonly string Trirriga_API_URL = Server_URL + "html/en/default/rest/TordaBexSolutionV1?action=";
 
         public const string KPIChartDataURL = "tables/TimeEntry/GetKPIChartData/";
-        public const string FTP_UserName = "<SFTP_USERNAME>";
-        public const string FTP_Password = "<SFTP_PASSWORD>";
-        public const string FTP_FTPUrl = "203.0.113.20";
+        public static readonly string FTP_UserName = Environment.GetEnvironmentVariable("OPTIMIZE_SFTP_USER") ?? "<SFTP_USERNAME>";
+        public static readonly string FTP_Password = Environment.GetEnvironmentVariable("OPTIMIZE_SFTP_PASSWORD") ?? "<SFTP_PASSWORD>";
+        public static readonly string FTP_FTPUrl = Environment.GetEnvironmentVariable("OPTIMIZE_SFTP_HOST") ?? "203.0.113.20";
         public const string FTP_FOLDER_NAME = "/Optimize_Prod/";
         public const string TimeEntryDueCountAPI = "tables/TimeEntry/GetTimeEntryDueCount/";
         public const string ValidateLogin = "auth/login/custom/IsValidUser/";

@@ -90,7 +90,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             try
             {
                 StringBuilder postdata = new StringBuilder();
-                postdata.Append("http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=");
+                postdata.Append(Constants.Trirriga_API_URL);
                 postdata.Append("logoutuser");
                 postdata.Append("&userRecordId=");
                 postdata.Append(App.UserDetails.User.RecordId);

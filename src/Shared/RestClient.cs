@@ -20,14 +20,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public RestClient()
         {
-            EndPoint = "http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=";
+            EndPoint = Constants.Trirriga_API_URL;
             Method = HttpVerb.GET;
             ContentType = "application/json";
             PostData = "";
         }
         public RestClient(string endpoint)
         {
-            EndPoint = "http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=";
+            EndPoint = Constants.Trirriga_API_URL;
             Method = HttpVerb.GET;
             ContentType = "application/json";
             PostData = "";
@@ -35,7 +35,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public RestClient(string endpoint, HttpVerb method)
         {
-            EndPoint = "http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=";
+            EndPoint = Constants.Trirriga_API_URL;
             Method = method;
             ContentType = "application/json";
             PostData = "";
@@ -43,7 +43,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public RestClient(string endpoint, HttpVerb method, string postData)
         {
-            EndPoint = "http://203.0.113.10:8001/html/en/default/rest/TordaBexSolutionV1?action=";
+            EndPoint = Constants.Trirriga_API_URL;
             Method = method;
             ContentType = "application/json";
             PostData = postData;

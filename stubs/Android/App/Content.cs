@@ -195,6 +195,13 @@ namespace Android.Content
                     values[(string)e.Attribute("name")] = e.Value;
         }
 
+        /// <summary>A new process reads the files again.</summary>
+        internal static void Reset()
+        {
+            lock (open)
+                open.Clear();
+        }
+
         public static SharedPreferences Get(string name)
         {
             var file = Path.Combine(Device.Current.DataDir, "shared_prefs", name + ".xml");

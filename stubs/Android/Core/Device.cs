@@ -70,6 +70,7 @@ namespace StandIn
             Directory.CreateDirectory(device.DataDir);
             Environment.SetEnvironmentVariable("HOME", device.DataDir);
             Current = device;
+            Android.Content.SharedPreferences.Reset();
             Res.Load(app);
             Looper.Start().Run(device.Launch);
             return device;

@@ -17,7 +17,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
 
         public TimeEntryTrirrigaService()
         {
-            _url = "http://203.0.113.10:8001/";
+            _url = Constants.Server_URL;
         }
 
         public List<RequesterReturnModel> DeleteTimeSheetEntry(TimeEntry item)
