@@ -71,7 +71,8 @@ namespace Optimize.Server
 
         public void SignOut(User user) => user.SignedIn = false;
 
-        public bool SessionIsLatest(User user, string deviceToken) => !string.IsNullOrEmpty(deviceToken) && user.DeviceToken == deviceToken;
+        /// <summary>Another device's sign-in since this one's ends its session; a server that has seen none knows no other.</summary>
+        public bool SessionIsLatest(User user, string deviceToken) => user.DeviceToken == null || user.DeviceToken == deviceToken;
 
         public IEnumerable<Project> ProjectsSince(DateTime since) => Projects.Where(p => p.LastModifiedDate >= since);
 

@@ -88,7 +88,7 @@ namespace Android.App
         internal ViewGroup content;
         internal Activity Caller;
         internal int RequestCode = -1;
-        internal bool Stopped;
+        internal bool Stopped, Shown;
         internal Menu menu;
         internal bool menuCreated;
         string title;

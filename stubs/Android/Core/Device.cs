@@ -628,14 +628,17 @@ namespace StandIn
         public string Screen() => Looper.Run(() =>
         {
             var text = new StringBuilder();
-            foreach (var (activity, screen) in passed.Where(p => !stack.Contains(p.Activity)))
+            foreach (var (activity, screen) in passed.Where(p => !stack.Contains(p.Activity) && !p.Activity.Shown).GroupBy(p => p.Activity).Select(g => g.Last()))
                 text.Append("(passed) ").Append(screen);
             passed.Clear();
             var top = stack.LastOrDefault();
             if (top == null)
                 text.AppendLine("== launcher (the app is not running) ==");
             else
+            {
+                top.Shown = true;
                 text.Append(Describe(top));
+            }
             if (external != null)
                 text.AppendLine("-- outside the app: " + (external.Value.Intent.Action == Android.Provider.MediaStore.ActionImageCapture ? "camera" : "gallery") + ", waiting for a photo");
             foreach (var dialog in Dialogs)
