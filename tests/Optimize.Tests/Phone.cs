@@ -47,10 +47,11 @@ namespace Optimize.Tests
                     Store.Allocations = fresh.Allocations;
                     Store.Entries = fresh.Entries;
                 }
-                Directory.CreateDirectory(DataDir);
-                foreach (var dir in Directory.GetDirectories(DataDir))
+                var personal = Path.Combine(DataDir, "Documents");
+                Directory.CreateDirectory(personal);
+                foreach (var dir in Directory.GetDirectories(personal))
                     Directory.Delete(dir, true);
-                foreach (var file in Directory.GetFiles(DataDir).Where(f => !f.Contains("optimize.db3")))
+                foreach (var file in Directory.GetFiles(DataDir).Concat(Directory.GetFiles(personal)).Where(f => !f.EndsWith("optimize.db3")))
                     File.Delete(file);
                 Environment.SetEnvironmentVariable("HOME", DataDir);
                 var db = OptDatabaseService.DefaultService;

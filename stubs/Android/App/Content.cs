@@ -204,7 +204,7 @@ namespace Android.Content
 
         public static SharedPreferences Get(string name)
         {
-            var file = Path.Combine(Device.Current.DataDir, "shared_prefs", name + ".xml");
+            var file = Path.Combine(Device.Current.PersonalDir, "shared_prefs", name + ".xml");
             lock (open)
             {
                 if (!open.TryGetValue(file, out var prefs))

@@ -37,6 +37,9 @@ namespace StandIn
         public static Device Current { get; private set; }
         public Assembly App { get; }
         public string DataDir { get; }
+
+        /// <summary>The app's own files: .NET on Linux maps the personal folder to $HOME/Documents, when it exists.</summary>
+        public string PersonalDir => Path.Combine(DataDir, "Documents");
         public bool NetworkOn { get; private set; } = true;
         public int Badge { get; set; }
         public string LastToast { get; private set; }
@@ -67,8 +70,8 @@ namespace StandIn
         public static Device Start(Assembly app, string dataDir)
         {
             var device = new Device(app, dataDir);
-            Directory.CreateDirectory(device.DataDir);
             Environment.SetEnvironmentVariable("HOME", device.DataDir);
+            Directory.CreateDirectory(device.PersonalDir);
             Current = device;
             Android.Content.SharedPreferences.Reset();
             Res.Load(app);

@@ -427,6 +427,8 @@ namespace Android.Widget
             adapter = value;
             adapter?.RegisterDataSetObserver(DataObserver);
             expanded.Clear();
+            groups = new List<View>();
+            childRows = new List<View>();
             RequestLayout();
         }
 
