@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -98,6 +100,45 @@ namespace Optimize.Tests
             device.Do("tap btnLogin");
             Assert.IsType<HomeActivity>(device.Top);
             return device;
+        }
+
+        /// <summary>The app's HTTP requests (method and address) while act runs.</summary>
+        public static List<string> Requests(Action act)
+        {
+            var observer = new RequestObserver();
+            using (DiagnosticListener.AllListeners.Subscribe(observer))
+                act();
+            observer.Dispose();
+            lock (observer.Requests)
+                return observer.Requests.ToList();
+        }
+
+        sealed class RequestObserver : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>, IDisposable
+        {
+            readonly List<IDisposable> subscriptions = new List<IDisposable>();
+            public readonly List<string> Requests = new List<string>();
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    subscriptions.Add(listener.Subscribe(this, name => name == "System.Net.Http.Request"));
+            }
+
+            public void OnNext(KeyValuePair<string, object> value)
+            {
+                lock (Requests)
+                    Requests.Add(value.Value?.ToString() ?? "");
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
+
+            public void Dispose() => subscriptions.ForEach(s => s.Dispose());
         }
     }
 }

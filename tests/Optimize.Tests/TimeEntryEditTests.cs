@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using Xunit;
@@ -61,27 +60,16 @@ namespace Optimize.Tests
             Assert.Equal("Time entry cannot be filled for future dates!", vm.AlertMessage);
         }
 
-        /// <summary>Counts the app's HTTP requests for an action while act runs.</summary>
-        static int Requests(string action, Action act)
-        {
-            int count = 0;
-            var observer = new Observer(uri => { if (uri.Contains("action=" + action)) count++; });
-            using (DiagnosticListener.AllListeners.Subscribe(observer))
-                act();
-            observer.Dispose();
-            return count;
-        }
-
         [Fact]
         public void MultipleDelete_RetriesTwiceOnARefusal_AndReportsAnySuccess()
         {
             Phone.SignedIn();
             var vm = new TimeEntryViewModel();
             string result = null;
-            Assert.Equal(3, Requests("deleteMultipleTimeEntry", () => result = vm.MultipleDeleteFromTririga("999")));
+            Assert.Equal(3, Phone.Requests(() => result = vm.MultipleDeleteFromTririga("999")).Count(r => r.Contains("action=deleteMultipleTimeEntry")));
             Assert.Equal("", result);
             var id = Phone.Store.Entries.First(e => e.PeopleRecordId == 1001).RecordId;
-            Assert.Equal(3, Requests("deleteMultipleTimeEntry", () => result = vm.MultipleDeleteFromTririga(id + ",999")));
+            Assert.Equal(3, Phone.Requests(() => result = vm.MultipleDeleteFromTririga(id + ",999")).Count(r => r.Contains("action=deleteMultipleTimeEntry")));
             Assert.Equal("Successful", result);
             Assert.NotNull(Phone.Store.Entries.Single(e => e.RecordId == id).DeletedAt);
         }
@@ -109,35 +97,6 @@ namespace Optimize.Tests
             var local = OptDatabaseService.DefaultService.db.Table<TimeEntry>().ToList().Where(e => ids.Contains(e.RecordId)).ToList();
             Assert.Equal(ids.Count, local.Count);
             Assert.All(local, e => Assert.True(e.Deleted && e.IsOfflineSync));
-        }
-
-        sealed class Observer : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>, IDisposable
-        {
-            readonly Action<string> request;
-            readonly List<IDisposable> subscriptions = new List<IDisposable>();
-
-            public Observer(Action<string> request)
-            {
-                this.request = request;
-            }
-
-            public void OnNext(DiagnosticListener listener)
-            {
-                if (listener.Name == "HttpHandlerDiagnosticListener")
-                    subscriptions.Add(listener.Subscribe(this, name => name == "System.Net.Http.Request"));
-            }
-
-            public void OnNext(KeyValuePair<string, object> value) => request(value.Value?.ToString() ?? "");
-
-            public void OnCompleted()
-            {
-            }
-
-            public void OnError(Exception error)
-            {
-            }
-
-            public void Dispose() => subscriptions.ForEach(s => s.Dispose());
         }
     }
 }

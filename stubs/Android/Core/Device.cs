@@ -255,6 +255,9 @@ namespace StandIn
         {
             lock (dialogs)
                 dialogs.Remove(dialog);
+            if (dialog is ProgressDialog progress && !string.IsNullOrEmpty(progress.Message) && progress.Message != "Please wait..")
+                lock (events)
+                    events.Add("progress \"" + progress.Message + "\" came and went");
         }
 
         Dialog TopDialog
