@@ -17,7 +17,8 @@ namespace Optimize.Tests
 {
     /// <summary>
     /// One phone (the device stand-in, its data in the test output) and the REST server stand-in on a
-    /// free loopback port, which the app reaches through OPTIMIZE_SERVER_URL.
+    /// free loopback port, which the app reaches through OPTIMIZE_SERVER_URL; the SFTP server of
+    /// stubs/sftp-server.sh.
     /// </summary>
     public static class Phone
     {
@@ -33,6 +34,8 @@ namespace Optimize.Tests
             var server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" }, Store);
             server.StartAsync().GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("OPTIMIZE_SERVER_URL", server.Urls.First() + "/");
+            foreach (var (name, value) in new[] { ("OPTIMIZE_SFTP_HOST", "127.0.0.1"), ("OPTIMIZE_SFTP_USER", "optimize"), ("OPTIMIZE_SFTP_PASSWORD", "Optimize-sftp-2026") })
+                Environment.SetEnvironmentVariable(name, Environment.GetEnvironmentVariable(name) ?? value);
         }
 
         /// <summary>Starts the app as after a reboot; unless kept, the install's data and the server's data are new.</summary>

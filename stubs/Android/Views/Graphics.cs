@@ -155,7 +155,10 @@ namespace Android.Graphics
                         return null;
                 }
                 var full = SKBitmap.Decode(codec);
-                int sample = opts == null || opts.InSampleSize < 1 ? 1 : opts.InSampleSize;
+                // As Android's decoder: the sample size is rounded down to a power of two.
+                int sample = 1;
+                while (opts != null && sample * 2 <= opts.InSampleSize)
+                    sample *= 2;
                 if (sample == 1)
                     return new Bitmap(full) { Source = pathName };
                 var scaled = full.Resize(new SKImageInfo(Math.Max(1, full.Width / sample), Math.Max(1, full.Height / sample)), new SKSamplingOptions(SKFilterMode.Linear));
