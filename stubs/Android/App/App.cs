@@ -219,10 +219,7 @@ namespace Android.App
 
     public class DialogFragment : Java.Lang.Object
     {
-        Dialog dialog;
-
         public Activity Activity { get; private set; }
-        public Dialog Dialog => dialog;
 
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
 
@@ -231,17 +228,10 @@ namespace Android.App
             Activity = manager.Activity;
             Looper.Main.Post(() =>
             {
-                dialog = OnCreateDialog(null);
-                dialog?.Show();
+                OnCreateDialog(null)?.Show();
             });
         }
 
-        public void Dismiss() => dialog?.Dismiss();
-    }
-
-    public interface IDialogInterface
-    {
-        void Dismiss();
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -255,7 +245,7 @@ namespace Android.App
     }
 
     /// <summary>A window over the activity; the device lists it and its views while it shows.</summary>
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         internal FrameLayout content;
 
@@ -263,10 +253,6 @@ namespace Android.App
         {
             Context = context;
             content = new FrameLayout(context);
-        }
-
-        public Dialog(Context context, int theme) : this(context)
-        {
         }
 
         public Context Context { get; }
@@ -310,10 +296,6 @@ namespace Android.App
             IsShowing = false;
             Device.Current.DismissDialog(this);
         }
-
-        public void Cancel() => Dismiss();
-
-        public void Hide() => Dismiss();
 
         /// <summary>The back key: a cancelable dialog goes away.</summary>
         internal virtual bool Back()
@@ -391,24 +373,6 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetTitle(string title)
-            {
-                dialog.DialogTitle = title;
-                return this;
-            }
-
-            public Builder SetCancelable(bool cancelable)
-            {
-                dialog.SetCancelable(cancelable);
-                return this;
-            }
-
-            public Builder SetView(View view)
-            {
-                dialog.SetContentView(view);
-                return this;
-            }
-
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {
                 dialog.Items = items;
@@ -419,8 +383,6 @@ namespace Android.App
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, -1, handler);
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, -2, handler);
-
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(text, -3, handler);
 
             Builder Button(string text, int which, EventHandler<DialogClickEventArgs> handler)
             {
@@ -585,7 +547,5 @@ namespace Android.App
     public class NotificationManager : Java.Lang.Object
     {
         public void Notify(int id, Notification notification) => Device.Current.Notify(id, notification);
-
-        public void Cancel(int id) => Device.Current.CancelNotification(id);
     }
 }

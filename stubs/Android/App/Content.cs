@@ -62,7 +62,6 @@ namespace Android.Content
             return null;
         }
 
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Device.Current.UnregisterReceiver(receiver);
     }
 
     public class ContextWrapper : Context
@@ -98,7 +97,6 @@ namespace Android.Content
         public Type Component { get; private set; }
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
-        public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }
         public Android.OS.Bundle Extras { get; private set; }
 
@@ -110,19 +108,11 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtra(string name, int value)
-        {
-            Bundle.PutInt(name, value);
-            return this;
-        }
-
         public Intent PutExtra(string name, Android.OS.IParcelable value)
         {
             Bundle.Put(name, value);
             return this;
         }
-
-        public string GetStringExtra(string name) => Extras?.GetString(name);
 
         public Intent SetFlags(ActivityFlags flags)
         {
@@ -136,17 +126,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetType(string type)
-        {
-            Type = type;
-            return this;
-        }
-
-        public Intent SetAction(string action)
-        {
-            Action = action;
-            return this;
-        }
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -167,16 +146,12 @@ namespace Android.Content
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     public interface ISharedPreferences
     {
         string GetString(string key, string defValue);
-        bool Contains(string key);
         ISharedPreferencesEditor Edit();
     }
 
@@ -219,12 +194,6 @@ namespace Android.Content
                 return values.TryGetValue(key, out var value) ? value : defValue;
         }
 
-        public bool Contains(string key)
-        {
-            lock (values)
-                return values.ContainsKey(key);
-        }
-
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         sealed class Editor : ISharedPreferencesEditor
@@ -243,18 +212,6 @@ namespace Android.Content
                 return this;
             }
 
-            public ISharedPreferencesEditor Remove(string key)
-            {
-                changes.Add(v => v.Remove(key));
-                return this;
-            }
-
-            public ISharedPreferencesEditor Clear()
-            {
-                changes.Insert(0, v => v.Clear());
-                return this;
-            }
-
             public bool Commit()
             {
                 lock (prefs.values)
@@ -268,7 +225,6 @@ namespace Android.Content
                 return true;
             }
 
-            public void Apply() => Commit();
         }
     }
 }
@@ -317,8 +273,6 @@ namespace Android.Content.PM
         public static PackageManager Instance => instance ?? (instance = new PackageManager(Path.Combine(Path.GetDirectoryName(StandIn.Res.Dir), "Properties", "AndroidManifest.xml")));
 
         public string PackageName => (string)manifest.Attribute("package");
-
-        public IEnumerable<string> Permissions => manifest.Elements("uses-permission").Select(e => StandIn.Res.Attr(e, "name"));
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
@@ -374,8 +328,6 @@ namespace Android.Content.Res
             return Android.Graphics.Color.ParseColor(value);
         }
 
-        public string GetString(int id) => StandIn.Res.Value("string", StandIn.Res.Name("String", id));
-
         public class Theme : Java.Lang.Object
         {
         }
@@ -388,7 +340,6 @@ namespace Android.Util
     {
         public float Density { get; set; } = 2.625f;
         public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 1920;
     }
 
     public enum ComplexUnitType
@@ -405,8 +356,6 @@ namespace Android.Util
 
     public static class Log
     {
-        public static int Debug(string tag, string message) => 0;
-        public static int Error(string tag, string message) => 0;
     }
 }
 
@@ -418,11 +367,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Honeycomb = 11,
         Lollipop = 21,
-        M = 23,
-        N = 24,
-        O = 26,
         P = 28
     }
 
@@ -446,8 +391,6 @@ namespace Android.OS
         public void PutInt(string key, int value) => values[key] = value;
 
         public void PutString(string key, string value) => values[key] = value;
-
-        public int GetInt(string key) => values.TryGetValue(key, out var v) && v is int i ? i : 0;
 
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
 

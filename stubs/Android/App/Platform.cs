@@ -12,7 +12,6 @@ namespace Android.Net
     public class NetworkInfo : Java.Lang.Object
     {
         public bool IsConnected => true;
-        public string TypeName => "WIFI";
     }
 
     public class ConnectivityManager : Java.Lang.Object

@@ -223,7 +223,6 @@ namespace Android.Support.V4.Content
 {
     public static class ContextCompat
     {
-        public static Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
     }
 }
 

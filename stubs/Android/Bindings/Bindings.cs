@@ -230,7 +230,6 @@ namespace Firebase.Messaging
             }
 
             public string Body { get; }
-            public string Title { get; set; }
         }
     }
 }

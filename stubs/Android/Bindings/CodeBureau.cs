@@ -28,9 +28,6 @@ namespace CodeBureau
             this.enumType = enumType;
         }
 
-        public static string GetStringValue(Enum value) =>
-            value.GetType().GetField(value.ToString())?.GetCustomAttribute<StringValueAttribute>()?.Value;
-
         /// <summary>The string values of the enum's fields, in declaration order.</summary>
         public Array GetStringValues() =>
             enumType.GetFields(BindingFlags.Public | BindingFlags.Static)

@@ -291,12 +291,6 @@ namespace StandIn
                 receivers.Add((receiver, filter));
         }
 
-        internal void UnregisterReceiver(BroadcastReceiver receiver)
-        {
-            lock (receivers)
-                receivers.RemoveAll(r => r.Receiver == receiver);
-        }
-
         void Broadcast(Intent intent)
         {
             List<BroadcastReceiver> targets;
@@ -310,12 +304,6 @@ namespace StandIn
         {
             lock (notifications)
                 notifications[id] = notification;
-        }
-
-        internal void CancelNotification(int id)
-        {
-            lock (notifications)
-                notifications.Remove(id);
         }
 
         // ---- the user's commands ----
@@ -433,7 +421,7 @@ namespace StandIn
         {
             var rows = spinner.Children.ToList();
             int position = choice.StartsWith("#") ? int.Parse(choice.Substring(1)) : rows.FindIndex(r => StandIn.Screen.Texts(r) == choice);
-            if (position < 0 || position >= spinner.Count)
+            if (position < 0 || position >= rows.Count)
                 throw new ArgumentException("no option " + choice);
             spinner.SetSelection(position);
         }
@@ -597,19 +585,6 @@ namespace StandIn
                 Thread.Sleep(20);
             }
             return false;
-        }
-
-        /// <summary>Waits until the condition holds (checked on the UI thread), then for idle.</summary>
-        public bool Until(Func<bool> condition, int timeoutMs = 30000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Looper.Run(condition))
-            {
-                if (watch.ElapsedMilliseconds > timeoutMs)
-                    return false;
-                Thread.Sleep(20);
-            }
-            return WaitIdle(timeoutMs);
         }
 
         // ---- the screen ----

@@ -22,10 +22,6 @@ namespace Java.Lang
 
         public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static implicit operator Object(int value) => new Object { Value = value };
-        public static implicit operator Object(long value) => new Object { Value = value };
-        public static implicit operator Object(bool value) => new Object { Value = value };
-        public static explicit operator string(Object value) => value?.ToString();
-        public static explicit operator int(Object value) => Convert.ToInt32(value.Value);
 
         public override string ToString() => Value != null ? Value.ToString() : base.ToString();
 
@@ -57,7 +53,6 @@ namespace Java.IO
     public class File : Java.Lang.Object
     {
         public string AbsolutePath { get; }
-        public string Path => AbsolutePath;
 
         public File(string path)
         {
@@ -67,8 +62,6 @@ namespace Java.IO
         public File(File dir, string name) : this(System.IO.Path.Combine(dir.AbsolutePath, name))
         {
         }
-
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
 
         public bool Mkdirs()
         {

@@ -20,11 +20,8 @@ namespace Android.Graphics
         public static Color Rgb(int r, int g, int b) => Argb(255, r, g, b);
         public static Color Transparent => new Color(0);
         public static Color White => Rgb(255, 255, 255);
-        public static Color Black => Rgb(0, 0, 0);
         public static Color Gray => Rgb(136, 136, 136);
         public static Color Blue => Rgb(0, 0, 255);
-        public static Color Red => Rgb(255, 0, 0);
-        public static Color Green => Rgb(0, 255, 0);
 
         public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
@@ -60,8 +57,6 @@ namespace Android.Graphics
         public int Bottom { get; set; }
 
         public int Width() => Right - Left;
-
-        public int Height() => Bottom - Top;
     }
 
     public class PorterDuff : Java.Lang.Object
@@ -76,13 +71,7 @@ namespace Android.Graphics
 
     public class Typeface : Java.Lang.Object
     {
-        public static readonly Typeface Default = new Typeface();
         public static readonly Typeface DefaultBold = new Typeface();
-    }
-
-    public enum BitmapConfig
-    {
-        Argb8888 = 5
     }
 
     /// <summary>An image in memory, decoded and encoded by SkiaSharp.</summary>
@@ -117,13 +106,6 @@ namespace Android.Graphics
                 return true;
             }
         }
-
-        public void Recycle()
-        {
-        }
-
-        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
-            new Bitmap(src.Pixels.Resize(new SKImageInfo(dstWidth, dstHeight), new SKSamplingOptions(SKFilterMode.Linear)));
 
         public override string ToString() => $"bitmap {Width}x{Height}";
     }
@@ -172,7 +154,6 @@ namespace Android.Graphics
             }
         }
 
-        public static Bitmap DecodeStream(Stream stream) => new Bitmap(SKBitmap.Decode(stream));
     }
 }
 
@@ -184,8 +165,6 @@ namespace Android.Graphics.Drawables
         internal string Name { get; set; }
 
         public Rect Bounds { get; set; } = new Rect(0, 0, 0, 0);
-        public int IntrinsicWidth => 48;
-        public int IntrinsicHeight => 48;
 
         internal static Drawable FromResource(int id)
         {
@@ -198,8 +177,6 @@ namespace Android.Graphics.Drawables
         public void SetColorFilter(Color color, PorterDuff.Mode mode)
         {
         }
-
-        public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
 
         public override string ToString() => Name ?? GetType().Name;
     }
@@ -216,26 +193,12 @@ namespace Android.Graphics.Drawables
         public override string ToString() => Color.ToString();
     }
 
-    public class BitmapDrawable : Drawable
-    {
-        public BitmapDrawable(Bitmap bitmap)
-        {
-            Bitmap = bitmap;
-        }
-
-        public Bitmap Bitmap { get; }
-
-        public override string ToString() => Bitmap.ToString();
-    }
-
     public class AnimationDrawable : Drawable
     {
         public bool IsRunning { get; private set; }
         public int NumberOfFrames { get; protected set; }
 
         public virtual void Start() => IsRunning = true;
-
-        public virtual void Stop() => IsRunning = false;
 
         public virtual void Run() => Start();
 

@@ -101,15 +101,10 @@ namespace Android.Views
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
 
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-
         public void SetBackgroundDrawable(Drawable drawable)
         {
         }
 
-        public void SetSoftInputMode(SoftInput mode)
-        {
-        }
     }
 
     public interface IViewParent
@@ -119,7 +114,6 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         IOnTouchListener touchListener;
-        IOnClickListener clickListener;
 
         public View(Context context)
         {
@@ -139,12 +133,7 @@ namespace Android.Views
         public Drawable Background { get; set; }
         public ViewGroup Parent { get; internal set; }
         public int Left => 0;
-        public int Top => 0;
         public int Right => Context?.Resources.DisplayMetrics.WidthPixels ?? 1080;
-        public int Bottom => 48;
-        public int Width => Right - Left;
-        public int PaddingLeft { get; private set; }
-        public int PaddingRight { get; private set; }
 
         public View RootView
         {
@@ -159,19 +148,15 @@ namespace Android.Views
 
         public event EventHandler Click;
         public event EventHandler<TouchEventArgs> Touch;
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public void SetOnTouchListener(IOnTouchListener listener) => touchListener = listener;
-
-        public void SetOnClickListener(IOnClickListener listener) => clickListener = listener;
 
         public bool PerformClick()
         {
             if (!Enabled)
                 return false;
-            clickListener?.OnClick(this);
             Click?.Invoke(this, EventArgs.Empty);
-            return Click != null || clickListener != null;
+            return Click != null;
         }
 
         /// <summary>A touch as Android delivers it: the listener first, then Touch, then a click on Up.</summary>
@@ -206,17 +191,6 @@ namespace Android.Views
         public void SetBackgroundResource(int resid) => Background = resid == 0 ? null : Drawable.FromResource(resid);
 
         public void SetPadding(int left, int top, int right, int bottom)
-        {
-            PaddingLeft = left;
-            PaddingRight = right;
-        }
-
-        public void RequestFocus()
-        {
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
-        }
-
-        public void Invalidate()
         {
         }
 
@@ -278,11 +252,6 @@ namespace Android.Views
             bool OnTouch(View v, MotionEvent e);
         }
 
-        public interface IOnClickListener
-        {
-            void OnClick(View v);
-        }
-
         public class TouchEventArgs : EventArgs
         {
             public TouchEventArgs(bool handled, MotionEvent e)
@@ -316,8 +285,6 @@ namespace Android.Views
 
         public int ChildCount => children.Count;
 
-        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-
         internal override IEnumerable<View> Children => children.ToList();
 
         public virtual void AddView(View child) => AddView(child, -1);
@@ -330,12 +297,6 @@ namespace Android.Views
                 children.Add(child);
             else
                 children.Insert(index, child);
-        }
-
-        public void AddView(View child, LayoutParams layoutParams)
-        {
-            child.LayoutParameters = layoutParams;
-            AddView(child);
         }
 
         public virtual void RemoveView(View child)
@@ -366,8 +327,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
@@ -439,15 +398,12 @@ namespace Android.Views
         string TitleFormatted { get; }
         View ActionView { get; }
         bool IsVisible { get; }
-        IMenuItem SetVisible(bool visible);
     }
 
     public interface IMenu
     {
         IMenuItem FindItem(int id);
         IMenuItem Add(string title);
-        int Size();
-        IMenuItem GetItem(int index);
     }
 
     sealed class MenuItem : Java.Lang.Object, IMenuItem
@@ -456,12 +412,6 @@ namespace Android.Views
         public string TitleFormatted { get; set; }
         public View ActionView { get; set; }
         public bool IsVisible { get; set; } = true;
-
-        public IMenuItem SetVisible(bool visible)
-        {
-            IsVisible = visible;
-            return this;
-        }
     }
 
     sealed class Menu : Java.Lang.Object, IMenu
@@ -477,9 +427,6 @@ namespace Android.Views
             return item;
         }
 
-        public int Size() => Items.Count;
-
-        public IMenuItem GetItem(int index) => Items[index];
     }
 
     /// <summary>Reads Resources/menu; an item's actionLayout becomes its ActionView.</summary>
@@ -514,22 +461,8 @@ namespace Android.Views.InputMethods
         Forced = 2
     }
 
-    public enum HideSoftInputFlags
-    {
-        None = 0
-    }
-
     public class InputMethodManager : Java.Lang.Object
     {
         public bool ShowSoftInput(View view, ShowFlags flags) => true;
-
-        public bool HideSoftInputFromWindow(Android.OS.IBinder token, HideSoftInputFlags flags) => true;
-    }
-}
-
-namespace Android.OS
-{
-    public interface IBinder
-    {
     }
 }

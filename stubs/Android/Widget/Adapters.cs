@@ -131,10 +131,6 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, objects)
         {
         }
-
-        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, objects)
-        {
-        }
     }
 
     public abstract class AdapterView : ViewGroup
@@ -166,8 +162,6 @@ namespace Android.Widget
         internal abstract IAdapter RawAdapter { get; }
 
         public Java.Lang.Object GetItemAtPosition(int position) => RawAdapter?.GetItem(position);
-
-        public int Count => RawAdapter?.Count ?? 0;
 
         sealed class Observer : DataSetObserver
         {
@@ -204,9 +198,6 @@ namespace Android.Widget
             }
         }
 
-        public class NothingSelectedEventArgs : EventArgs
-        {
-        }
     }
 
     public class ListView : AdapterView
@@ -283,7 +274,6 @@ namespace Android.Widget
         }
 
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
         public ISpinnerAdapter Adapter
         {
@@ -299,10 +289,6 @@ namespace Android.Widget
             }
         }
 
-        public int SelectedItemPosition => selected;
-
-        public Java.Lang.Object SelectedItem => selected >= 0 ? adapter.GetItem(selected) : null;
-
         internal override IAdapter RawAdapter => adapter;
 
         internal override IEnumerable<View> Children => rows.ToList();
@@ -312,8 +298,6 @@ namespace Android.Widget
             next = position;
             RequestLayout();
         }
-
-        public void SetSelection(int position, bool animate) => SetSelection(position);
 
         internal override void Layout()
         {
@@ -337,13 +321,8 @@ namespace Android.Widget
             {
                 lastReported = selected;
                 int position = selected;
-                Looper.Main.Post(() =>
-                {
-                    if (position >= 0)
-                        ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, position < rows.Count ? rows[position] : null, position, adapter.GetItemId(position)));
-                    else
-                        NothingSelected?.Invoke(this, new NothingSelectedEventArgs());
-                });
+                if (position >= 0)
+                    Looper.Main.Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, position < rows.Count ? rows[position] : null, position, adapter.GetItemId(position))));
             }
         }
 
@@ -420,8 +399,6 @@ namespace Android.Widget
         {
         }
 
-        public IExpandableListAdapter ExpandableListAdapter => adapter;
-
         public void SetAdapter(IExpandableListAdapter value)
         {
             adapter = value;
@@ -438,15 +415,6 @@ namespace Android.Widget
             RequestLayout();
             return added;
         }
-
-        public bool CollapseGroup(int groupPos)
-        {
-            bool removed = expanded.Remove(groupPos);
-            RequestLayout();
-            return removed;
-        }
-
-        public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
 
         internal override IAdapter RawAdapter => null;
 

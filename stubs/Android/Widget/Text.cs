@@ -103,10 +103,6 @@ namespace Android.Widget
 
         public void SetTextColor(Color color) => textColor = color;
 
-        public void SetTypeface(Typeface typeface, TypefaceStyle style)
-        {
-        }
-
         public Drawable[] GetCompoundDrawables() => compound.ToArray();
 
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom)
@@ -162,12 +158,6 @@ namespace Android.Widget
 
             public override string ToString() => new string(ToArray());
         }
-    }
-
-    public enum TypefaceStyle
-    {
-        Normal = 0,
-        Bold = 1
     }
 
     public class EditText : TextView
@@ -231,13 +221,6 @@ namespace Android.Widget
         }
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context)
-        {
-        }
-    }
-
     public class ImageView : View
     {
         public ImageView(Context context) : base(context)
@@ -274,13 +257,6 @@ namespace Android.Widget
     public class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context)
-        {
-        }
-    }
-
-    public class ProgressBar : View
-    {
-        public ProgressBar(Context context) : base(context)
         {
         }
     }
@@ -347,13 +323,6 @@ namespace Android.Widget
         }
     }
 
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context)
-        {
-        }
-    }
-
     public enum ToastLength
     {
         Short = 0,
@@ -362,8 +331,6 @@ namespace Android.Widget
 
     public class Toast : Java.Lang.Object
     {
-        string text;
-
         public Toast(Context context)
         {
         }
@@ -371,13 +338,11 @@ namespace Android.Widget
         public View View { get; set; }
         public ToastLength Duration { get; set; }
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(context) { text = text, Duration = duration };
-
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
         {
         }
 
-        public void Show() => Device.Current.ShowToast(text ?? Screen.Texts(View));
+        public void Show() => Device.Current.ShowToast(Screen.Texts(View));
 
         public void Cancel()
         {
