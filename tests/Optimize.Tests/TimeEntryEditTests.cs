@@ -46,6 +46,36 @@ namespace Optimize.Tests
         }
 
         [Fact]
+        public void CopyingToTheNextDay_ShowsThatDayWithTheRows_AndSavesThemThere()
+        {
+            var day = TimeEntryTests.SeededDay(e => e[0].Date.DayOfWeek != DayOfWeek.Friday && e[0].Date.AddDays(1) < DateTime.Today);
+            var rows = Saved(day).Select(e => (e.Hours, e.Comment)).OrderBy(e => e.Comment).ToList();
+            int before = Saved(day.AddDays(1)).Count;
+            var device = TimeEntryTests.OpenDay(day);
+            Assert.Contains("selectedDateText TextView \"" + Day(day.AddDays(1)) + "\"", device.Do("tap copyNextButton"));
+            device.Do("tap saveButton");
+            var next = Saved(day.AddDays(1));
+            Assert.Equal(before + rows.Count, next.Count);
+            Assert.All(rows, r => Assert.Contains(next, e => (e.Hours, e.Comment) == r));
+            Assert.Equal(rows, Saved(day).Select(e => (e.Hours, e.Comment)).OrderBy(e => e.Comment).ToList());
+        }
+
+        [Fact]
+        public void UnsavedChanges_AreAskedAboutOnChangingTheDayAndOnLeaving()
+        {
+            var day = TimeEntryTests.SeededDay(e => e.Length == 1);
+            var device = TimeEntryTests.OpenDay(day);
+            var entry = Saved(day).Single();
+            device.Do("type hoursText 3");
+            Assert.Contains("-- alert \"" + Constants.Continue_Unsaved_Changes_Message + "\"", device.Do("tap selectedDateText"));
+            device.Do("dialog No");
+            Assert.Contains("-- alert \"" + Constants.Save_Unsaved_Changes_Message + "\"", device.Do("back"));
+            device.Do("dialog Yes");
+            Assert.IsType<ZenneTia.TordaBex.Optimize.Droid.HomeActivity>(device.Top);
+            Assert.Equal(3, entry.Hours);
+        }
+
+        [Fact]
         public void Copies_AreRefusedForFutureDaysAndWeekendsWhenTheyAreOff()
         {
             var vm = new TimeEntryViewModel();
