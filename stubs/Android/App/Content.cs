@@ -353,10 +353,6 @@ namespace Android.Util
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit == ComplexUnitType.Px ? value : value * metrics.Density;
     }
-
-    public static class Log
-    {
-    }
 }
 
 namespace Android.OS
