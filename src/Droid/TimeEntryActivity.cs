@@ -345,47 +345,54 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     ((Global)ApplicationContext).ShowToastMessageHere(Vm.AlertMessage, true);
                     return;
                 }
-                bool deleted = true;
-                var shownRows = Vm.Items?.ToList();
-                ((Global)ApplicationContext).ShowHideProgress(true);
-                Task.Factory.StartNew(() =>
-                {
-                    try
-                    {
-                        // The shown day's own entries make way for the copies.
-                        if (shownRows != null && shownRows.Count != 0)
-                            deleted = Vm.DeletePrevList(shownRows);
-                    }
-                    catch (Exception ex)
-                    {
-                        ((Global)ApplicationContext).LogException(ex, "CopyPreviousButton_Click 11");
-                    }
-                }).ContinueWith(t =>
-                {
-                    try
-                    {
-                        ((Global)ApplicationContext).ShowHideProgress(false);
-                        if (!deleted)
-                        {
-                            ((Global)ApplicationContext).ShowToastMessageHere("Unable to delete.Please try again!", true);
-                            return;
-                        }
-                        Vm.IsCopyFromPrevious = true;
-                        Vm.RefreshCommand.Execute(null);
-                        Vm.IsCopyFromPrevious = false;
-                        CopiesAreNew();
-                    }
-                    catch (Exception ex)
-                    {
-                        ((Global)ApplicationContext).ShowHideProgress(false);
-                        ((Global)ApplicationContext).LogException(ex, "CopyPreviousButton_Click 22");
-                    }
-                }, TaskScheduler.FromCurrentSynchronizationContext());
+                AskToContinue(CopyPrevious);
             }
             catch (Exception ex)
             {
                 ((Global)ApplicationContext).LogException(ex, "CopyPreviousButton_Click");
             }
+        }
+
+        /// <summary>
+        /// The shown day's saved entries make way for the previous day's rows.
+        /// </summary>
+        void CopyPrevious()
+        {
+            bool deleted = true;
+            var savedRows = Vm.Items?.Where(x => x.ItemFlag != 1).ToList();
+            ((Global)ApplicationContext).ShowHideProgress(true);
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    if (savedRows != null && savedRows.Count != 0)
+                        deleted = Vm.DeletePrevList(savedRows);
+                }
+                catch (Exception ex)
+                {
+                    ((Global)ApplicationContext).LogException(ex, "CopyPrevious 11");
+                }
+            }).ContinueWith(t =>
+            {
+                try
+                {
+                    ((Global)ApplicationContext).ShowHideProgress(false);
+                    if (!deleted)
+                    {
+                        ((Global)ApplicationContext).ShowToastMessageHere("Unable to delete.Please try again!", true);
+                        return;
+                    }
+                    Vm.IsCopyFromPrevious = true;
+                    Vm.RefreshCommand.Execute(null);
+                    Vm.IsCopyFromPrevious = false;
+                    CopiesAreNew();
+                }
+                catch (Exception ex)
+                {
+                    ((Global)ApplicationContext).ShowHideProgress(false);
+                    ((Global)ApplicationContext).LogException(ex, "CopyPrevious 22");
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private void CopyNextButton_Click(object sender, EventArgs e)

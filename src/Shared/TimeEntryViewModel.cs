@@ -1279,7 +1279,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         {
                             if (entryDict != null && entryDict.Count != 0)
                             {
-                                entryDict = new ObservableCollection<TimeEntryCollection>(entryDict.Reverse().ToList());
                                 entryDict.RemoveAt(index);
                             }
                             Items.RemoveAt(index);

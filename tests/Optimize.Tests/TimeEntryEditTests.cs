@@ -28,6 +28,21 @@ namespace Optimize.Tests
         }
 
         [Fact]
+        public void DeletingANewRow_LeavesTheOtherNewRows()
+        {
+            var day = DateTime.Today.AddDays(-1);
+            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday || Saved(day).Count > 0)
+                day = day.AddDays(-1);
+            var device = TimeEntryTests.OpenDay(day);
+            device.Do("pick projectSpinner Apollo Portal");
+            Assert.Contains("lblListHeader TextView \"Hermes Analytics\"", device.Do("pick projectSpinner Hermes Analytics").Split('\n').First(l => l.Contains("lblListHeader")));
+            device.Do("tap cancelButton#0");
+            device.Do("tap companyInternalButton");
+            var rows = device.Do("item commonProjectsList Company Meeting").Split('\n').Where(l => l.Contains("lblListHeader")).Select(l => l.Split('"')[1]);
+            Assert.Equal(new[] { Constants.Internal_Project_Name_Text, "Apollo Portal" }, rows);
+        }
+
+        [Fact]
         public void CopyingThePreviousDay_SavesCopiesWithNewIds_AndLeavesThatDayAlone()
         {
             var day = DateTime.Today.AddDays(-1);
@@ -43,6 +58,25 @@ namespace Optimize.Tests
             Assert.DoesNotContain(copies, c => original.Any(o => o.RecordId == c.RecordId));
             Assert.Equal(original, Saved(Previous(day)).Select(e => (e.RecordId, e.Hours, e.Comment)).ToList());
             Assert.All(copies, c => Assert.Contains(App.Locator.TimeEntryVM.Items, row => row.TimeEntryList[0].RecordId == c.RecordId));
+        }
+
+        [Fact]
+        public void CopyingThePreviousDay_OverANewRow_AsksFirst_AndReplacesTheDaysSavedEntries()
+        {
+            DateTime Previous(DateTime d) => d.AddDays(d.DayOfWeek == DayOfWeek.Monday ? -3 : -1);
+            var day = TimeEntryTests.SeededDay(e => Saved(Previous(e[0].Date)).Count > 0);
+            var device = TimeEntryTests.OpenDay(day);
+            var own = Saved(day).Count;
+            var copied = Saved(Previous(day)).Select(e => (e.Hours, e.Comment)).OrderBy(e => e.Comment).ToList();
+            Assert.NotEmpty(copied);
+            device.Do("pick projectSpinner Apollo Portal");
+            Assert.Contains("-- alert \"" + Constants.Continue_Unsaved_Changes_Message + "\"", device.Do("tap copyPreviousButton"));
+            device.Do("dialog No");
+            Assert.Equal(own, Saved(day).Count);
+            device.Do("tap copyPreviousButton");
+            device.Do("dialog Yes");
+            device.Do("tap saveButton");
+            Assert.Equal(copied, Saved(day).Select(e => (e.Hours, e.Comment)).OrderBy(e => e.Comment).ToList());
         }
 
         [Fact]
