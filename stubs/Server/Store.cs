@@ -17,7 +17,6 @@ namespace Optimize.Server
         public List<Project> Projects { get; set; } = new List<Project>();
         public List<Allocation> Allocations { get; set; } = new List<Allocation>();
         public List<Entry> Entries { get; set; } = new List<Entry>();
-        [JsonIgnore] public DateTime Today { get; private set; }
 
         static DateTime Now => new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
 
@@ -25,14 +24,13 @@ namespace Optimize.Server
         public static Store Load(string file, DateTime today)
         {
             var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(file));
-            store.Today = today.Date;
             var loaded = Now;
             foreach (var p in store.Projects)
                 p.LastModifiedDate = loaded;
             foreach (var a in store.Allocations)
             {
-                a.AllocationStartDate = store.Today.AddDays(a.StartOffset);
-                a.AllocationEndDate = store.Today.AddDays(a.EndOffset);
+                a.AllocationStartDate = today.Date.AddDays(a.StartOffset);
+                a.AllocationEndDate = today.Date.AddDays(a.EndOffset);
                 a.ProjectPlanStart = a.AllocationStartDate.Value;
                 a.ProjectPlanEnd = a.AllocationEndDate.Value;
                 a.LastModifiedDate = loaded;
@@ -40,7 +38,7 @@ namespace Optimize.Server
             foreach (var e in store.Entries)
             {
                 e.RecordId = store.nextRecordId++;
-                e.Date = store.Today.AddDays(e.DayOffset);
+                e.Date = today.Date.AddDays(e.DayOffset);
                 e.LastModifiedDate = e.Date.AddHours(18) < loaded ? e.Date.AddHours(18) : loaded;
                 store.Describe(e);
                 e.MobileRecordId = "seed" + e.RecordId;

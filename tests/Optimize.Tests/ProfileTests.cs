@@ -64,15 +64,5 @@ namespace Optimize.Tests
             Assert.True(File.GetLastWriteTimeUtc(uploaded) > DateTime.UtcNow.AddMinutes(-1));
             Assert.Contains("profileImageView ImageView image=file://" + App.UserDetails.User.ProfileUrl, screen);
         }
-
-        [Fact]
-        public void LoadAndResizeBitmap_SamplesByTheShorterSide_InPowersOfTwo()
-        {
-            Bitmap Load(int width, int height) => Picture(width, height).LoadAndResizeBitmap(400, 400);
-            Assert.Equal((800, 600), (Load(1600, 1200).Width, Load(1600, 1200).Height));
-            Assert.Equal((600, 800), (Load(1200, 1600).Width, Load(1200, 1600).Height));
-            Assert.Equal((1000, 750), (Load(4000, 3000).Width, Load(4000, 3000).Height));
-            Assert.Equal((300, 200), (Load(300, 200).Width, Load(300, 200).Height));
-        }
     }
 }

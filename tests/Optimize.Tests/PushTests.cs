@@ -7,13 +7,6 @@ namespace Optimize.Tests
     public class PushTests
     {
         [Fact]
-        public void ASessionMessage_ShowsTheSessionExpiredNotification()
-        {
-            var device = Phone.Start();
-            Assert.Contains("-- notification 1: \"Session Expired\" \"Signed in elsewhere\"", device.Do("push type=2 message=\"Signed in elsewhere\""));
-        }
-
-        [Fact]
         public void ANewInstallsToken_IsStoredAndSentAtSignIn()
         {
             var device = Phone.Start();
@@ -27,6 +20,7 @@ namespace Optimize.Tests
         public void MessageTypes_NameTheirNotifications_AndANotificationPayloadHasItsOwnTitle()
         {
             var device = Phone.Start();
+            Assert.Contains("-- notification 1: \"Session Expired\" \"Signed in elsewhere\"", device.Do("push type=2 message=Signed in elsewhere"));
             Assert.Contains("-- notification 1: \"Password Changed\" \"changed\"", device.Do("push type=1 message=changed"));
             Assert.Contains("-- notification 1: \"Due Time Entry\" \"due\"", device.Do("push type=7 message=due"));
             Assert.Contains("-- notification 1: \"Notif from Firebase\" \"hello\"", device.Do("push notification=hello"));

@@ -16,10 +16,8 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
@@ -28,8 +26,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -40,7 +36,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -86,8 +81,6 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         internal ViewGroup content;
-        internal Activity Caller;
-        internal int RequestCode = -1;
         internal bool Stopped, Shown;
         internal Menu menu;
         internal bool menuCreated;
@@ -161,11 +154,7 @@ namespace Android.App
         internal void PerformDestroy() => OnDestroy();
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
-        public bool RequestWindowFeature(WindowFeatures feature)
-        {
-            Window.Features |= feature;
-            return true;
-        }
+        public bool RequestWindowFeature(WindowFeatures feature) => true;
 
         public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.Inflate(layoutResId, null));
 
@@ -191,20 +180,9 @@ namespace Android.App
 
         public void StartActivityForResult(Intent intent, int requestCode) => Device.Current.StartActivity(intent, this, requestCode);
 
-        public void SetResult(Result resultCode, Intent data = null)
-        {
-            ResultCode = resultCode;
-            ResultData = data;
-        }
-
-        internal Result ResultCode { get; private set; } = Result.Canceled;
-        internal Intent ResultData { get; private set; }
-
         public void Finish() => Device.Current.Finish(this);
 
         public void FinishAffinity() => Device.Current.FinishAffinity(this);
-
-        public void InvalidateOptionsMenu() => Device.Current.CreateMenu(this);
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -403,8 +381,7 @@ namespace Android.App
 
     public enum ProgressDialogStyle
     {
-        Spinner = 0,
-        Horizontal = 1
+        Spinner = 0
     }
 
     public class ProgressDialog : AlertDialog
@@ -476,15 +453,13 @@ namespace Android.App
     public enum NotificationDefaults
     {
         Sound = 1,
-        Vibrate = 2,
-        Lights = 4
+        Vibrate = 2
     }
 
     [Flags]
     public enum PendingIntentFlags
     {
-        UpdateCurrent = 0x08000000,
-        OneShot = 0x40000000
+        UpdateCurrent = 0x08000000
     }
 
     public class PendingIntent : Java.Lang.Object
@@ -498,7 +473,6 @@ namespace Android.App
     {
         public NotificationDefaults Defaults { get; set; }
         internal string Title, Text;
-        internal int SmallIcon;
         internal bool AutoCancel;
         internal PendingIntent ContentIntent;
 
@@ -522,11 +496,7 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetSmallIcon(int icon)
-            {
-                notification.SmallIcon = icon;
-                return this;
-            }
+            public Builder SetSmallIcon(int icon) => this;
 
             public Builder SetAutoCancel(bool autoCancel)
             {

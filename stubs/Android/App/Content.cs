@@ -21,9 +21,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NewTask = 0x10000000,
-        ClearTop = 0x04000000,
-        ClearTask = 0x00008000
+        NewTask = 0x10000000
     }
 
     public class Context : Java.Lang.Object
@@ -72,7 +70,6 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionPick = "android.intent.action.PICK";
-        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 
         public Intent()
         {
@@ -235,21 +232,17 @@ namespace Android.Content.PM
     public enum ConfigChanges
     {
         Orientation = 0x80,
-        ScreenSize = 0x400,
-        KeyboardHidden = 0x20
+        ScreenSize = 0x400
     }
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -345,8 +338,7 @@ namespace Android.Util
     public enum ComplexUnitType
     {
         Px = 0,
-        Dip = 1,
-        Sp = 2
+        Dip = 1
     }
 
     public static class TypedValue
@@ -400,7 +392,6 @@ namespace Android.OS
     public abstract class AsyncTask : Java.Lang.Object
     {
         public static readonly Java.Util.Concurrent.IExecutor ThreadPoolExecutor = new Java.Util.Concurrent.PoolExecutor();
-        public static readonly Java.Util.Concurrent.IExecutor SerialExecutor = ThreadPoolExecutor;
 
         protected virtual void OnPreExecute()
         {
@@ -412,7 +403,7 @@ namespace Android.OS
         {
         }
 
-        public AsyncTask Execute(params Java.Lang.Object[] @params) => ExecuteOnExecutor(SerialExecutor, @params);
+        public AsyncTask Execute(params Java.Lang.Object[] @params) => ExecuteOnExecutor(ThreadPoolExecutor, @params);
 
         public AsyncTask ExecuteOnExecutor(Java.Util.Concurrent.IExecutor executor, params Java.Lang.Object[] @params)
         {

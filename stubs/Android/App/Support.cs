@@ -265,7 +265,6 @@ namespace Android.Support.V7.App
     public class ActionBar : Java.Lang.Object
     {
         internal bool HomeAsUp;
-        internal string UpIndicator;
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
 
@@ -273,7 +272,9 @@ namespace Android.Support.V7.App
         {
         }
 
-        public void SetHomeAsUpIndicator(Drawable indicator) => UpIndicator = indicator?.ToString();
+        public void SetHomeAsUpIndicator(Drawable indicator)
+        {
+        }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity

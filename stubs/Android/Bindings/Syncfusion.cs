@@ -23,16 +23,12 @@ namespace Com.Syncfusion.Calendar.Enums
 
     public enum SelectionMode
     {
-        SingleSelection = 0,
-        MultiSelection = 1,
-        RangeSelection = 2
+        SingleSelection = 0
     }
 
     public enum DayLabelTextAlignment
     {
-        Left = 0,
-        Center = 1,
-        Right = 2
+        Center = 1
     }
 }
 

@@ -42,7 +42,6 @@ namespace StandIn
         public string PersonalDir => Path.Combine(DataDir, "Documents");
         public bool NetworkOn { get; private set; } = true;
         public int Badge { get; set; }
-        public string LastToast { get; private set; }
         public List<string> Crashes { get; } = new List<string>();
         public Looper Looper => Looper.Main;
         public Application Application { get; private set; }
@@ -131,10 +130,10 @@ namespace StandIn
         {
             if (intent.Component != null && typeof(Activity).IsAssignableFrom(intent.Component))
             {
-                Looper.Post(() => Launch(intent, caller, requestCode));
+                Looper.Post(() => Launch(intent));
                 return;
             }
-            if (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Intent.ActionPick || intent.Action == Intent.ActionGetContent)
+            if (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Intent.ActionPick)
             {
                 Looper.Post(() =>
                 {
@@ -147,7 +146,7 @@ namespace StandIn
                 events.Add("opened outside the app: " + intent.Action + " " + intent.Data);
         }
 
-        void Launch(Intent intent, Activity caller, int requestCode)
+        void Launch(Intent intent)
         {
             var previous = stack.LastOrDefault();
             if (previous != null)
@@ -157,8 +156,6 @@ namespace StandIn
             }
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
-            activity.Caller = caller;
-            activity.RequestCode = requestCode;
             stack.Add(activity);
             activity.PerformCreate(null);
             activity.PerformStart();
@@ -186,7 +183,7 @@ namespace StandIn
                 Looper.Post(() => CreateMenu(activity));
         }
 
-        internal void CreateMenu(Activity activity)
+        void CreateMenu(Activity activity)
         {
             if (activity.IsFinishing || activity.IsDestroyed)
                 return;
@@ -222,8 +219,6 @@ namespace StandIn
             var next = stack.LastOrDefault();
             if (wasTop && next != null && !next.IsFinishing && !next.Resumed)
             {
-                if (activity.RequestCode >= 0 && activity.Caller == next)
-                    next.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
                 if (next.Stopped)
                 {
                     next.Stopped = false;
@@ -255,7 +250,7 @@ namespace StandIn
         {
             lock (dialogs)
                 dialogs.Remove(dialog);
-            if (dialog is ProgressDialog progress && !string.IsNullOrEmpty(progress.Message) && progress.Message != "Please wait..")
+            if (dialog is ProgressDialog progress && !string.IsNullOrEmpty(progress.Message))
                 lock (events)
                     events.Add("progress \"" + progress.Message + "\" came and went");
         }
@@ -282,7 +277,6 @@ namespace StandIn
         {
             lock (toasts)
                 toasts.Add(text);
-            LastToast = text;
         }
 
         internal void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
@@ -510,15 +504,17 @@ namespace StandIn
             Broadcast(new Intent(Android.Net.ConnectivityManager.ConnectivityAction));
         }
 
-        /// <summary>A push message: "notification=body", or data keys and values in the order given.</summary>
+        /// <summary>A push message: "notification=body", or data keys and values in the order given; a word without '=' continues the value before it.</summary>
         public void Push(IEnumerable<string> pairs)
         {
             var data = new Dictionary<string, string>();
-            string body = null;
+            string body = null, key = null;
             foreach (var pair in pairs)
             {
                 int eq = pair.IndexOf('=');
-                string key = pair.Substring(0, eq), value = pair.Substring(eq + 1);
+                if (eq >= 0)
+                    key = pair.Substring(0, eq);
+                string value = eq >= 0 ? pair.Substring(eq + 1) : (key == "notification" ? body : data[key]) + " " + pair;
                 if (key == "notification")
                     body = value;
                 else

@@ -63,9 +63,7 @@ namespace Android.Graphics
     {
         public enum Mode
         {
-            SrcIn = 5,
-            SrcOver = 3,
-            Multiply = 13
+            SrcIn = 5
         }
     }
 
@@ -78,7 +76,6 @@ namespace Android.Graphics
     public class Bitmap : Java.Lang.Object
     {
         internal SKBitmap Pixels { get; }
-        internal string Source { get; set; }
 
         internal Bitmap(SKBitmap pixels)
         {
@@ -142,7 +139,7 @@ namespace Android.Graphics
                 while (opts != null && sample * 2 <= opts.InSampleSize)
                     sample *= 2;
                 if (sample == 1)
-                    return new Bitmap(full) { Source = pathName };
+                    return new Bitmap(full);
                 var scaled = full.Resize(new SKImageInfo(Math.Max(1, full.Width / sample), Math.Max(1, full.Height / sample)), new SKSamplingOptions(SKFilterMode.Linear));
                 full.Dispose();
                 if (opts != null)
@@ -150,7 +147,7 @@ namespace Android.Graphics
                     opts.OutWidth = scaled.Width;
                     opts.OutHeight = scaled.Height;
                 }
-                return new Bitmap(scaled) { Source = pathName };
+                return new Bitmap(scaled);
             }
         }
 

@@ -21,57 +21,41 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        Left = 3,
         Right = 5,
-        Top = 48,
         Bottom = 80,
         CenterVertical = 16,
         CenterHorizontal = 1,
-        Center = 17,
-        Start = 8388611,
-        End = 8388613
+        Center = 17
     }
 
     public enum TextAlignment
     {
-        Inherit = 0,
-        Gravity = 1,
-        TextStart = 2,
-        TextEnd = 3,
         Center = 4
     }
 
     [Flags]
     public enum WindowFeatures
     {
-        NoTitle = 1,
-        ActionBar = 8
+        NoTitle = 1
     }
 
     [Flags]
     public enum WindowManagerFlags
     {
         Fullscreen = 0x400,
-        DrawsSystemBarBackgrounds = unchecked((int)0x80000000),
-        KeepScreenOn = 0x80
+        DrawsSystemBarBackgrounds = unchecked((int)0x80000000)
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        AdjustResize = 16,
-        AdjustPan = 32
+        StateHidden = 2
     }
 
     public enum MotionEventActions
     {
         Down = 0,
-        Up = 1,
-        Move = 2,
-        Cancel = 3
+        Up = 1
     }
 
     public class MotionEvent : Java.Lang.Object
@@ -86,20 +70,17 @@ namespace Android.Views
         public MotionEventActions Action { get; }
         public float RawX { get; }
         public float RawY { get; }
-
-        public float GetX() => RawX;
-
-        public float GetY() => RawY;
     }
 
     public class Window : Java.Lang.Object
     {
-        internal WindowFeatures Features;
-        internal WindowManagerFlags Flags;
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask)
+        {
+        }
 
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void AddFlags(WindowManagerFlags flags)
+        {
+        }
 
         public void SetBackgroundDrawable(Drawable drawable)
         {
@@ -126,7 +107,6 @@ namespace Android.Views
         public string ContentDescription { get; set; }
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
         public bool VerticalFadingEdgeEnabled { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -365,7 +345,7 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var view = resource == Android.Resource.Layout.SimpleSpinnerDropDownItem || resource == Android.Resource.Layout.SimpleListItem1
+            var view = resource == Android.Resource.Layout.SimpleSpinnerDropDownItem
                 ? Android.Resource.Layout.Build(context, resource)
                 : Build(Res.Xml("layout", resource, "Layout"));
             if (root != null && attachToRoot)
@@ -378,8 +358,6 @@ namespace Android.Views
 
         View Build(XElement e)
         {
-            if (e.Name.LocalName == "include")
-                return Build(Res.Xml("layout", Res.Ref((string)e.Attribute("layout")), "Layout"));
             var name = e.Name.LocalName.Substring(e.Name.LocalName.LastIndexOf('.') + 1);
             if (!viewTypes.TryGetValue(name, out var type))
                 throw new InvalidOperationException("Binary XML file: Error inflating class " + e.Name.LocalName);
@@ -457,8 +435,7 @@ namespace Android.Views.InputMethods
 {
     public enum ShowFlags
     {
-        Implicit = 1,
-        Forced = 2
+        Implicit = 1
     }
 
     public class InputMethodManager : Java.Lang.Object

@@ -16,10 +16,6 @@ namespace Android.Database
         public virtual void OnChanged()
         {
         }
-
-        public virtual void OnInvalidated()
-        {
-        }
     }
 }
 
@@ -30,8 +26,6 @@ namespace Android
     {
         public static class Layout
         {
-            public const int SimpleListItem1 = 17367043;
-            public const int SimpleSpinnerItem = 17367048;
             public const int SimpleSpinnerDropDownItem = 17367049;
 
             internal static View Build(Context context, int id) => new Widget.TextView(context) { Id = Id.Text1 };

@@ -16,13 +16,10 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
         ClassText = 1,
         ClassNumber = 2,
-        ClassPhone = 3,
         TextVariationEmailAddress = 0x20,
         TextVariationPassword = 0x80,
-        TextVariationVisiblePassword = 0x90,
         NumberFlagDecimal = 0x2000
     }
 
@@ -79,7 +76,6 @@ namespace Android.Widget
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
 
         public string Text
         {
@@ -88,7 +84,6 @@ namespace Android.Widget
             {
                 string old = text;
                 string now = value ?? "";
-                BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, now.Length));
                 text = now;
                 TextChanged?.Invoke(this, new TextChangedEventArgs(now, 0, old.Length, now.Length));
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(now)));
@@ -233,8 +228,6 @@ namespace Android.Widget
         public void SetImageDrawable(Drawable drawable) => Showing = drawable?.ToString();
 
         public void SetImageResource(int resId) => Showing = Drawable.FromResource(resId).ToString();
-
-        public void SetImageBitmap(Bitmap bitmap) => Showing = bitmap == null ? null : bitmap + (bitmap.Source == null ? "" : " from " + bitmap.Source);
 
         public void SetImageURI(Android.Net.Uri uri) => Showing = uri?.ToString();
 
