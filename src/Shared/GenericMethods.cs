@@ -154,6 +154,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 }
                 catch (Exception ex)
                 {
+                    // A JSON array is a valid answer for this model; a body that is no JSON at all is a failure.
+                    if (ex is JsonReaderException)
+                        return new APIResponseModel { Status = "Error", ErrorMessage = "Failed" };
                 }
                 if (aPIResponseModel.Status == "Error")
                     return new APIResponseModel { Status = aPIResponseModel.Status, ErrorMessage = aPIResponseModel.ErrorMessage };
@@ -174,7 +177,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         {
             try
             {
-                Match match = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$").Match(email);
+                Match match = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Match(email);
                 return match.Success;
             }
             catch (FormatException ex)

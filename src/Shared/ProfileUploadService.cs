@@ -57,7 +57,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 {
                     sftp.Connect();
 
-                    using (FileStream fileStream = new FileStream(localDirectory, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream fileStream = new FileStream(localDirectory, FileMode.Create, FileAccess.ReadWrite))
                     {
                         sftp.DownloadFile(remoteDirectory, fileStream);
                     }

@@ -27,7 +27,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         }
         public RestClient(string endpoint)
         {
-            EndPoint = Constants.Trirriga_API_URL;
+            EndPoint = endpoint;
             Method = HttpVerb.GET;
             ContentType = "application/json";
             PostData = "";
@@ -35,7 +35,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public RestClient(string endpoint, HttpVerb method)
         {
-            EndPoint = Constants.Trirriga_API_URL;
+            EndPoint = endpoint;
             Method = method;
             ContentType = "application/json";
             PostData = "";
@@ -43,7 +43,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public RestClient(string endpoint, HttpVerb method, string postData)
         {
-            EndPoint = Constants.Trirriga_API_URL;
+            EndPoint = endpoint;
             Method = method;
             ContentType = "application/json";
             PostData = postData;
@@ -75,7 +75,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 if (!string.IsNullOrEmpty(PostData) && Method == HttpVerb.POST)
                 {
                     var encoding = new UTF8Encoding();
-                    var bytes = Encoding.GetEncoding("iso-8859-1").GetBytes(PostData);
+                    var bytes = encoding.GetBytes(PostData);
                     request.ContentLength = bytes.Length;
 
                     using (var writeStream = request.GetRequestStream())

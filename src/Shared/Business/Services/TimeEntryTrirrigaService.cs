@@ -150,8 +150,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                     //TimeEntry Model
                                     TimeEntry timeEntry = new TimeEntry();
                                     //Trirriga Return record Id
-                                    timeEntry.RecordId = data[i].RecordId;
-                                    timeEntry.MobileRecordId = data[i].MobileID;
+                                    timeEntry.RecordId = chkMobileIdStatus.RecordId;
+                                    timeEntry.MobileRecordId = chkMobileIdStatus.MobileID;
 
                                     //Time Entry Model assignment
                                     if (objTimeEntry.ProjectName != null)
@@ -295,14 +295,21 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                             {
                                                 if (obj.RecordId.ToString() == objTimeEntry.RecordId.Split('|')[i])
                                                 {
-                                                    obj.ProjectType = objTimeEntry.ProjectType.Split('|')[i];
-                                                    obj.TaskType = objTimeEntry.TaskType.Split('|')[i];
-                                                    obj.TimeEntryTaskGroup = objTimeEntry.TimeEntryTaskGroup.Split('|')[i];
-                                                    obj.Hours = float.Parse(objTimeEntry.Hours.Split('|')[i]);
-                                                    obj.Comment = objTimeEntry.Comment.Split('|')[i];
+                                                    if (objTimeEntry.ProjectType != null)
+                                                        obj.ProjectType = objTimeEntry.ProjectType.Split('|')[i];
+                                                    if (objTimeEntry.TaskType != null)
+                                                        obj.TaskType = objTimeEntry.TaskType.Split('|')[i];
+                                                    if (objTimeEntry.TimeEntryTaskGroup != null)
+                                                        obj.TimeEntryTaskGroup = objTimeEntry.TimeEntryTaskGroup.Split('|')[i];
+                                                    if (objTimeEntry.Hours != null)
+                                                        obj.Hours = float.Parse(objTimeEntry.Hours.Split('|')[i]);
+                                                    if (objTimeEntry.Comment != null)
+                                                    {
+                                                        obj.Comment = objTimeEntry.Comment.Split('|')[i];
 
-                                                    string tempComment = obj.Comment.Replace("{0997}", "|");
-                                                    obj.Comment = tempComment;
+                                                        string tempComment = obj.Comment.Replace("{0997}", "|");
+                                                        obj.Comment = tempComment;
+                                                    }
                                                 }
                                             }
                                         }
@@ -353,7 +360,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
             catch (Exception)
             {
                 //The error condition will define if it is a timeout occurrence or due to any invalid parameters
-                data = new List<RequesterReturnModel> { new RequesterReturnModel { ErrorMessage = response.ErrorMessage, Status = "Failed" } };
+                //A reply already read keeps the server's results, so entries it created are not reported as failed
+                if (data == null)
+                    data = new List<RequesterReturnModel> { new RequesterReturnModel { ErrorMessage = response.ErrorMessage, Status = "Failed" } };
             }
             if (data == null)
             {
