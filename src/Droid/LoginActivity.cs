@@ -139,7 +139,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                                             (ApplicationContext as Global).user_details.Edit().PutString("tokenString", MyFirebaseIIDService.DeviceToken).Commit();
 
-                                            App.LastOptimizeUseDate = DateTime.UtcNow.ToString();
+                                            App.LastOptimizeUseDate = DateTime.UtcNow.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                             (ApplicationContext as Global).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
 
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -24,7 +25,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     groupTask_uri.Append(Constants.Trirriga_API_URL);
                     groupTask_uri.Append(Constants.GROUP_TASK_ACTION);
                     groupTask_uri.Append("&date=");
-                    groupTask_uri.Append(Constants.MinDate.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    groupTask_uri.Append(Constants.MinDate.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
 
                     //Api call
                     _groupTaskList = GenericMethods.GetResponseFromServer<GroupTask>(groupTask_uri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
@@ -69,7 +70,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     _groupTaskTypeUri.Append(Constants.Trirriga_API_URL);
                     _groupTaskTypeUri.Append(Constants.Group_TASK_TYPE_ACTION);
                     _groupTaskTypeUri.Append("&date=");
-                    _groupTaskTypeUri.Append(Constants.MinDate.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    _groupTaskTypeUri.Append(Constants.MinDate.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
 
                     //Api call
                     _groupTaskTypeList = GenericMethods.GetResponseFromServer<TaskType>(_groupTaskTypeUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
@@ -114,7 +115,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     _commonProjectUri.Append(Constants.Trirriga_API_URL);
                     _commonProjectUri.Append(Constants.COMMON_PROJECTS_ACTION);
                     _commonProjectUri.Append("&date=");
-                    _commonProjectUri.Append(datetime.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    _commonProjectUri.Append(datetime.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
 
                     //Api call
                     _commonProjectList = GenericMethods.GetResponseFromServer<Project>(_commonProjectUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
@@ -164,7 +165,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     _allocatedProjectUri.Append(Constants.Trirriga_API_URL);
                     _allocatedProjectUri.Append(Constants.ALLOCATED_PROJECTS_ACTION);
                     _allocatedProjectUri.Append("&date=");
-                    _allocatedProjectUri.Append(datetime.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    _allocatedProjectUri.Append(datetime.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
 
                     //Api call
                     _allocatedProjectList = GenericMethods.GetResponseFromServer<AllocatedProject>(_allocatedProjectUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
@@ -210,7 +211,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     _timeEntryUri.Append(Constants.Trirriga_API_URL);
                     _timeEntryUri.Append(Constants.TIME_ENTRY_ACTION);
                     _timeEntryUri.Append("&date=");
-                    _timeEntryUri.Append(datetime.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    _timeEntryUri.Append(datetime.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
 
                     //Api call
                     _timeEntryList = GenericMethods.GetResponseFromServer<TimeEntry>(_timeEntryUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
@@ -252,7 +253,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     deleteTimeEntryUri.Append(Constants.Trirriga_API_URL);
                     deleteTimeEntryUri.Append(Constants.GET_DELETED_TIME_ENTRY_ACTION);
                     deleteTimeEntryUri.Append("&date=");
-                    deleteTimeEntryUri.Append(datetime.ToString(Constants.Sync_Date_Format).Replace("-", "/"));
+                    deleteTimeEntryUri.Append(datetime.ToString(Constants.Sync_Date_Format, CultureInfo.InvariantCulture).Replace("-", "/"));
                     deleteTimeEntryUri.Append("&peopleRecordId=");
                     deleteTimeEntryUri.Append(App.UserDetails.User.RecordId);
 

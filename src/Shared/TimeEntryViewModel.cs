@@ -713,9 +713,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         if (timeEntry.RecordId == 0)
                         {
                             // Builds a temporary local id from the UTC time to hundredths of a
-                            // second, as 16 digits with the year first, which fits a long. Two
-                            // rows saved within the same hundredth of a second get the same id.
-                            timeEntry.RecordId = long.Parse(DateTime.UtcNow.ToString("yyyy MM dd HH mm ss ff").Replace(" ", String.Empty));
+                            // second, as 16 digits with the year first, which fits a long. The
+                            // row's index is added, so rows saved in the same hundredth of a
+                            // second still get different ids.
+                            timeEntry.RecordId = long.Parse(DateTime.UtcNow.ToString("yyyy MM dd HH mm ss ff").Replace(" ", String.Empty)) + index;
                             OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(timeEntry);
                             App.TimeEntryList.Add(timeEntry);
                             Items[index].TimeEntryList[0] = timeEntry;
@@ -803,13 +804,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         {
                             DateTime selectedDate;
                             DateTime.TryParse(SelectedDate, out selectedDate);
-                            // In a custom format, "/" is the current culture's date separator, so
-                            // the text sent follows the device culture.
-                            trirrigaTimeEntry.Date = selectedDate.Date.ToString("dd/MM/yyyy");
+                            // The invariant culture keeps "/" as the separator whatever the
+                            // device culture is.
+                            trirrigaTimeEntry.Date = selectedDate.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            trirrigaTimeEntry.Date = DateTime.Now.Date.ToString("dd/MM/yyyy");
+                            trirrigaTimeEntry.Date = DateTime.Now.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         }
                         trirrigaTimeEntry.LastModifiedDate = DateTime.Now.ToString();
                         // The hours text is parsed and then re-formatted, so "2.50" is sent as
@@ -868,11 +869,11 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         {
                             DateTime selectedDate;
                             DateTime.TryParse(SelectedDate, out selectedDate);
-                            trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + selectedDate.Date.ToString("dd/MM/yyyy");
+                            trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + selectedDate.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + DateTime.Now.Date.ToString("dd/MM/yyyy");
+                            trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + DateTime.Now.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         }
                         trirrigaTimeEntry.LastModifiedDate = trirrigaTimeEntry.LastModifiedDate + "|" + DateTime.Now;
                         trirrigaTimeEntry.Hours = trirrigaTimeEntry.Hours + "|" + (!string.IsNullOrEmpty(Items[index].Hours) ? float.Parse(Items[index].Hours).ToString() : "0");
@@ -977,7 +978,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     {
                         validateResult = " Please select Task Group for\n" + Items[index].Title;
                     }
-                    else if (string.IsNullOrEmpty(Items[index].Hours) || string.IsNullOrWhiteSpace(Items[index].Hours) || Items[index].Hours == "0.")
+                    else if (string.IsNullOrEmpty(Items[index].Hours) || string.IsNullOrWhiteSpace(Items[index].Hours) || Items[index].Hours == "0." || Items[index].Hours == "0")
                     {
                         validateResult = " Please enter valid hours for \n" + Items[index].Title;
                     }
@@ -1118,9 +1119,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         {
                             if (Items[i].ItemFlag == 1)
                             {
+                                // An unsaved row has nothing to delete on the server; the loop
+                                // goes on with the row that moved into its place.
                                 Items.RemoveAt(i);
-                                return true;
-
+                                i--;
                             }
                             else
                             {

@@ -75,5 +75,19 @@ namespace Optimize.Tests
             Assert.True(DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate) < TimeSpan.FromMinutes(1));
             Assert.Equal(App.LastOptimizeUseDate, ((Global)device.Application).user_details.GetString("LastOptimizeUseDate", ""));
         }
+
+        [Fact]
+        public void AnUploadTheServerRefuses_KeepsTheOfflineEntries_TwelveHoursAfterTheLastUse()
+        {
+            var device = Phone.SignedIn();
+            const long offline = 2026121409300001;
+            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(new TimeEntry { RecordId = offline, Date = DateTime.Today, Hours = 2, Comment = "Offline work", IsOfflineSync = true });
+            App.LastOptimizeUseDate = DateTime.UtcNow.AddHours(-13).ToString();
+            device.Do("tap my_report_layout_QF");
+            lock (Phone.Store)
+                Phone.Store.Users[0].Password = "changed elsewhere";
+            device.Do("back");
+            Assert.True(Local(offline).IsOfflineSync);
+        }
     }
 }

@@ -50,7 +50,8 @@ namespace Optimize.Tests
             {
                 new TimeEntry { Date = today, Hours = 2.333f },
                 new TimeEntry { Date = today, Hours = 5.123f },
-                new TimeEntry { Date = today.AddMonths(-3), Hours = 8 }
+                new TimeEntry { Date = today.AddMonths(-3), Hours = 8 },
+                new TimeEntry { Date = today.AddYears(-1), Hours = 4 }
             };
             var vm = new DueDate_MyReportViewModel();
             vm.GetTimeEntryData.Execute(null);

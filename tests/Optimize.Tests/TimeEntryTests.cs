@@ -45,6 +45,20 @@ namespace Optimize.Tests
         [Fact]
         public void ANewAllocatedRow_IsSavedOnTheServerAndShownWithItsId()
         {
+            // A device culture whose date separator is "." must still send the server's dd/MM/yyyy.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-CH");
+            try
+            {
+                ANewAllocatedRow_IsSaved();
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
+        static void ANewAllocatedRow_IsSaved()
+        {
             var day = SeededDay(e => e.Length == 1);
             var device = OpenDay(day);
             device.Do("pick projectSpinner Apollo Portal");

@@ -59,14 +59,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
 
                                                   if (App.TimeEntryList != null && App.TimeEntryList.Count != 0)
                                                   {
-                                                      // Keeps entries whose month number is within two of
-                                                      // the current one, with no year check, so entries
-                                                      // from the same months of other years are included;
-                                                      // in January or February only months up to the
-                                                      // current one match. Entries are then merged into
-                                                      // one row per date with summed hours.
+                                                      // Keeps entries from the first of the month two months
+                                                      // back to the end of the current month, across a year
+                                                      // boundary too. Entries are then merged into one row
+                                                      // per date with summed hours.
+                                                      DateTime firstOfMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                                                       List<TimeEntry> TimeEntryWithoutDuplicateDate = (from c in (from q in App.TimeEntryList where
-                                                                                                                      q.Date.Month >= DateTime.Now.Month - 2 && q.Date.Month <= DateTime.Now.Month select q)
+                                                                                                                      q.Date >= firstOfMonth.AddMonths(-2) && q.Date < firstOfMonth.AddMonths(1) select q)
                                                                                                        group c by c.Date into g
                                                                                                        select new TimeEntry
                                                       {
@@ -107,10 +106,11 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                                   {
                                                       // Groups by date and then sums again, so the result
                                                       // equals the plain sum of hours for entries in
-                                                      // SelectedMonth of any year.
+                                                      // SelectedMonth within the report's three months.
+                                                      DateTime firstOfMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                                                       List<TimeEntry> TimeEntryWithoutDuplicateDate = (from c in
                                                (from q in App.TimeEntryList
-                                                where q.Date.Month == SelectedMonth
+                                                where q.Date.Month == SelectedMonth && q.Date >= firstOfMonth.AddMonths(-2) && q.Date < firstOfMonth.AddMonths(1)
                                                 select q)
                                                            group c by c.Date into g
                                                            select new TimeEntry

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -94,18 +95,19 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                           // that case the service receives the default "0".
                                           SubmitDeletedOfflineEntryToTrirriga(deletedRecordIds.Where(x => x.Value.ToString().Length < 16).ToList());
                                       }
-                                      if (tsEntries != null && tsEntries.Count > 0) SubmitOfflineTimeEntryToTrirriga(tsEntries);
+                                      string uploadResult = string.Empty;
+                                      if (tsEntries != null && tsEntries.Count > 0) uploadResult = SubmitOfflineTimeEntryToTrirriga(tsEntries);
 
                                       // The local cache is cleared and the timestamp reset once
-                                      // twelve hours have passed since LastOptimizeUseDate. The
-                                      // timestamp is written with the current culture and parsed
-                                      // back with the current culture, so both steps must keep
-                                      // using the same format.
-                                      if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate)).TotalHours >= 12 && App.NetworkStatus)
+                                      // twelve hours have passed since LastOptimizeUseDate, unless
+                                      // the upload failed and offline entries are still waiting. The
+                                      // timestamp is written and parsed in the invariant culture, so
+                                      // a change of the device culture does not break the parse.
+                                      if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate, CultureInfo.InvariantCulture)).TotalHours >= 12 && App.NetworkStatus && string.IsNullOrEmpty(uploadResult))
                                       {
                                           OptDatabaseService.DefaultService.DeleteAllTableDBAsync<TimeEntry>();
                                           OptDatabaseService.DefaultService.DeleteAllTableDBAsync<DeletedTimeEntry>();
-                                          App.LastOptimizeUseDate = DateTime.UtcNow.ToString();
+                                          App.LastOptimizeUseDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                                           ((Droid.Global)App.activity.ApplicationContext).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
                                       }
 
@@ -166,11 +168,11 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                 // With no pending offline entries, only the twelve-hour cache
                                 // clear and server refresh are done, and nothing is fetched unless
                                 // that clear happens.
-                                if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate)).TotalHours >= 12 && App.NetworkStatus)
+                                if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate, CultureInfo.InvariantCulture)).TotalHours >= 12 && App.NetworkStatus)
                                 {
                                     OptDatabaseService.DefaultService.DeleteAllTableDBAsync<TimeEntry>();
                                     OptDatabaseService.DefaultService.DeleteAllTableDBAsync<DeletedTimeEntry>();
-                                    App.LastOptimizeUseDate = DateTime.UtcNow.ToString();
+                                    App.LastOptimizeUseDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                                     ((Droid.Global)App.activity.ApplicationContext).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
 
                                     using (OptimizeAPIService db = new OptimizeAPIService())
@@ -247,19 +249,18 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                             sb.Append(DateTime.Now.ToString());
                             trirrigaTimeEntry.MobileRecordId = sb.ToString();
                         }
-                        // The date is sent in day/month/year order regardless of device culture.
+                        // The date is sent as dd/MM/yyyy regardless of device culture.
                         // LastModifiedDate and the generated ids use the culture-dependent
                         // DateTime.Now.ToString() instead.
-                        trirrigaTimeEntry.Date = Items[i].Date.ToString("dd/MM/yyyy");
+                        trirrigaTimeEntry.Date = Items[i].Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         trirrigaTimeEntry.LastModifiedDate = DateTime.Now.ToString();
                         // Hours.ToString() is never empty for a value type, so the "0" branch only
                         // applies if Hours is a nullable type holding no value.
                         trirrigaTimeEntry.Hours = !string.IsNullOrEmpty(Items[i].Hours.ToString()) ? Items[i].Hours.ToString() : "0";
                         // A literal "|" inside a comment would act as an extra separator and shift
                         // every following column, so it is swapped for "{0997}" before joining.
-                        // Comment is dereferenced directly, so a null comment throws and the whole
-                        // batch is dropped through the catch.
-                        trirrigaTimeEntry.Comment = Items[i].Comment.Replace("|", "{0997}");
+                        // A null comment is sent as an empty one.
+                        trirrigaTimeEntry.Comment = Items[i].Comment?.Replace("|", "{0997}");
                         trirrigaTimeEntry.TaskType = Items[i].TaskType;
                         // A null or zero RecordId is sent as "0", which keeps that entry's column
                         // position filled.
@@ -299,10 +300,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                             sb.Append(DateTime.Now.ToString());
                             trirrigaTimeEntry.MobileRecordId = trirrigaTimeEntry.MobileRecordId + "|" + sb.ToString();
                         }
-                        trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + Items[i].Date.ToString("dd/MM/yyyy");
+                        trirrigaTimeEntry.Date = trirrigaTimeEntry.Date + "|" + Items[i].Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         trirrigaTimeEntry.LastModifiedDate = trirrigaTimeEntry.LastModifiedDate + "|" + DateTime.Now;
                         trirrigaTimeEntry.Hours = trirrigaTimeEntry.Hours + "|" + (!string.IsNullOrEmpty(Items[i].Hours.ToString()) ? Items[i].Hours.ToString() : "0");
-                        trirrigaTimeEntry.Comment = trirrigaTimeEntry.Comment + "|" + Items[i].Comment.Replace("|", "{0997}");
+                        trirrigaTimeEntry.Comment = trirrigaTimeEntry.Comment + "|" + Items[i].Comment?.Replace("|", "{0997}");
                         trirrigaTimeEntry.TaskType = trirrigaTimeEntry.TaskType + "|" + Items[i].TaskType;
                         if (Items[i].RecordId != null && Items[i].RecordId != 0)
                         {
@@ -318,16 +319,18 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                 }
                 using (Shared.Business.Services.TimeEntryTrirrigaService TimeEntryTrirrigaService = new Shared.Business.Services.TimeEntryTrirrigaService())
                 {
-                    // The service's returned list is not inspected, and the method always returns
-                    // an empty string whether or not the call succeeds.
+                    // An empty string means every entry was saved; "Failed" means some are still
+                    // only on the phone.
                     requesterReturnObj = TimeEntryTrirrigaService.ProcessTimeSheetEntry(trirrigaTimeEntry, true, null, true);
+                    if (requesterReturnObj == null || requesterReturnObj.Any(x => x.Status != "Successful"))
+                        outputJson = "Failed";
                 }
                 return outputJson;
             }
             catch (Exception ex)
             {
                 GenericMethods.SendCrashedMail(ex, "SubmitOfflineTimeEntryToTrirriga");
-                return string.Empty;
+                return "Failed";
             }
         }
         public void SubmitDeletedOfflineEntryToTrirriga(List<long?> recordIds)
