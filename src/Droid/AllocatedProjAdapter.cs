@@ -147,10 +147,10 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     Vm.ProjStartDate = projItem.AllocationStartDate.Value.Date.ToString("dd MMM yyyy", CultureInfo.InvariantCulture);
                     Vm.ProjEndDate = projItem.AllocationEndDate.Value.Date.ToString("dd MMM yyyy", CultureInfo.InvariantCulture);
                 }
-                txtInId.Text = Vm.ProjectId.ToString();
-                txtStDate.Text = Vm.ProjStartDate.ToString();
-                txtEnDate.Text = Vm.ProjEndDate.ToString();
-                txtDD.Text = projItem.ProjectName.ToString();
+                txtInId.Text = Vm.ProjectId;
+                txtStDate.Text = Vm.ProjStartDate;
+                txtEnDate.Text = Vm.ProjEndDate;
+                txtDD.Text = ((ImageView)sender).ContentDescription;
 
                 alertDialog.Show();
 

@@ -98,10 +98,10 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     maxDays = ausDT.Date;
                 }
 
-                // The picker takes milliseconds since 1 January 1970. These come from local dates
-                // without time-zone conversion.
-                long mindateLong = (long)(lastDate.Date - minDate.Date).TotalMilliseconds;
-                long maxDateLong = (long)(maxDays.Date - minDate.Date).TotalMilliseconds;
+                // The picker takes milliseconds since 1 January 1970 UTC. These come from local
+                // dates, so the local offset is taken off to land on their local midnight.
+                long mindateLong = (long)(lastDate.Date - minDate.Date - TimeZoneInfo.Local.GetUtcOffset(lastDate.Date)).TotalMilliseconds;
+                long maxDateLong = (long)(maxDays.Date - minDate.Date - TimeZoneInfo.Local.GetUtcOffset(maxDays.Date)).TotalMilliseconds;
 
                 dialog.DatePicker.MinDate = mindateLong;
                 dialog.DatePicker.MaxDate = maxDateLong;

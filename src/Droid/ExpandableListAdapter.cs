@@ -493,6 +493,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                             // The total without this entry is the shown total, with the " Hrs"
                             // suffix removed, minus this entry's previous hours. For example, 10
                             // Hrs shown with 3 for this entry gives 7.
+                            OldHours = string.IsNullOrEmpty(_listDataHeader[index].Hours) ? new decimal() : decimal.Parse(_listDataHeader[index].Hours);
                             var OldTotal = Decimal.Parse(App.Locator.TimeEntryVM.TotalHours.Replace("Hrs", "")) - OldHours;
 
                             if (!String.IsNullOrEmpty(e.Text.ToString()))
@@ -556,8 +557,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         }
 
 
-                        // OldHours takes the final box value, so the next keystroke subtracts what
-                        // is actually stored.
+                        // OldHours takes the final box value.
                         if (!String.IsNullOrEmpty(e.Text.ToString()) && !String.IsNullOrEmpty(et.Text))             
                            OldHours = decimal.Parse(et.Text.ToString());
                         else
@@ -773,6 +773,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     if (Vm.Items[index].TimeEntryList[0].SystemManagedTimeEntry?.ToLower() == "false" || Vm.Items[index].TimeEntryList[0].SystemManagedTimeEntry == null
                         && _listDataHeader[index].HeaderId == ((ImageView)sender).ContentDescription)
                         {
+                            bool deleted = false;
                             Task.Factory.StartNew(() =>
                             {
                                 try
@@ -799,8 +800,9 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                                     else
                                     {
                                         // The local entry is removed only after the view model
-                                        // reports success, so the two lists keep matching indexes.
-                                        _listDataHeader.Remove(_listDataHeader[index]);
+                                        // reports success, so the two lists keep matching indexes;
+                                        // the removal itself is left to the UI thread below.
+                                        deleted = true;
                                     }
                                 }
                                 catch (Exception ex)
@@ -815,6 +817,8 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                                     // The continuation runs on the UI thread, so the adapter can
                                     // be refreshed and the total recomputed here. Without entries,
                                     // the total shown is empty.
+                                    if (deleted)
+                                        _listDataHeader.Remove(_listDataHeader[index]);
                                     NotifyDataSetChanged();
 
                                     decimal FACTOR = 100;

@@ -80,10 +80,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 									StringBuilder sbURI = new StringBuilder();
                                     sbURI.Append(Constants.Trirriga_API_URL);
                                     sbURI.Append("validateUser");
-                                    sbURI.Append("&USERNAME=");
-                                    sbURI.Append(Uri.EscapeDataString(uName));
-                                    sbURI.Append("&PASSWORD=");
-                                    sbURI.Append(Uri.EscapeDataString(uPwd));
+                                    // The user name and password go in the Basic authorization header only.
                                     sbURI.Append("&DeviceToken=");
                                     sbURI.Append(MyFirebaseIIDService.DeviceToken);
                                     sbURI.Append("&DeviceType=gcm");

@@ -39,19 +39,20 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     {
                         if (item.Key == "type")
                         {
+							// The body is the last data entry that is neither the type nor the badge,
+							// wherever the map puts them.
+							var body = message.Data.LastOrDefault(x => x.Key != "type" && x.Key != "badge").Value;
 							if (item.Value == "2")
 							{
-								// The body is taken from the last data entry, so it depends on the
-								// order of the map.
-								SendNotification(message.Data.Last().Value, "Session Expired", false, 2);
+								SendNotification(body, "Session Expired", false, 2);
 							}
 							else if (item.Value == "1")
 							{
-								SendNotification(message.Data.Last().Value, "Password Changed", false, 1);
+								SendNotification(body, "Password Changed", false, 1);
 							}
 							else
 							{
-								SendNotification(message.Data.Last().Value, "Due Time Entry", false, 3);
+								SendNotification(body, "Due Time Entry", false, 3);
 							}
 
                         }

@@ -268,10 +268,12 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         {            
             try
             {
-                // The month number alone decides whether totals are refreshed; only months inside
-                // the shown range update the selected month and total.
-                int month = ((Global)ApplicationContext).FromUnixTime(e.P1.TimeInMillis).Month;
-                if (month >= DateTime.Now.Month - 2 && month <= DateTime.Now.Date.Month)
+                // Only months inside the shown range, from the first of the month two months back
+                // to the end of the current month, update the selected month and total.
+                DateTime shown = ((Global)ApplicationContext).FromUnixTime(e.P1.TimeInMillis);
+                int month = shown.Month;
+                DateTime firstOfMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                if (shown.Date >= firstOfMonth.AddMonths(-2) && shown.Date < firstOfMonth.AddMonths(1))
                 {
                     Vm.SelectedMonth = month;
                     Vm.UpdateTotalHours.Execute(null);
@@ -369,7 +371,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 dayTxtView.Gravity = GravityFlags.Center;
 
                 // Days from months outside the selectable range are drawn in gray.
-                if (month < DateTime.Now.Month - 2 || month > DateTime.Now.Month)
+                if (data.Date < new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-2) || data.Date >= new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1))
                     dayTxtView.SetTextColor(Android.Graphics.Color.Gray);
                 else
                     dayTxtView.SetTextColor(Android.Graphics.Color.Rgb(8, 40, 88));

@@ -30,6 +30,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         /// OnCreate and OnDestroy.
         /// </summary>
         public static GifAnimationDrawable loader_anim;
+        static NetworkStatusBroadcastReceiver networkStatusBroadcastReceiver;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -42,11 +43,13 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                 App.currentPage = "Splash";
 
-                NetworkStatusBroadcastReceiver networkStatusBroadcastReceiver = new NetworkStatusBroadcastReceiver();
-                networkStatusBroadcastReceiver.ConnectionStatusChanged += OnNetworkStatusChanged;
                 // Registered on the application context, not this activity, so the receiver
                 // outlives the splash screen and keeps syncing offline entries after it is gone;
-                // it is never unregistered here, so each OnCreate adds another receiver.
+                // the one an earlier splash registered is unregistered first, so one stays.
+                if (networkStatusBroadcastReceiver != null)
+                    Application.Context.UnregisterReceiver(networkStatusBroadcastReceiver);
+                networkStatusBroadcastReceiver = new NetworkStatusBroadcastReceiver();
+                networkStatusBroadcastReceiver.ConnectionStatusChanged += OnNetworkStatusChanged;
                 Application.Context.RegisterReceiver(networkStatusBroadcastReceiver, new IntentFilter(ConnectivityManager.ConnectivityAction));
 
 

@@ -21,7 +21,7 @@ namespace Optimize.Tests
         {
             var device = Phone.Start();
             Assert.Contains("-- notification 1: \"Session Expired\" \"Signed in elsewhere\"", device.Do("push type=2 message=Signed in elsewhere"));
-            Assert.Contains("-- notification 1: \"Password Changed\" \"changed\"", device.Do("push type=1 message=changed"));
+            Assert.Contains("-- notification 1: \"Password Changed\" \"changed\"", device.Do("push message=changed type=1"));
             Assert.Contains("-- notification 1: \"Due Time Entry\" \"due\"", device.Do("push type=7 message=due"));
             Assert.Contains("-- notification 1: \"Notif from Firebase\" \"hello\"", device.Do("push notification=hello"));
         }

@@ -35,8 +35,12 @@ namespace Optimize.Tests
             var device = Phone.Start();
             device.Do("type login_email " + Phone.User);
             device.Do("type login_password wrong");
-            Assert.Contains("-- toast: Invalid Login Credentials", device.Do("tap btnLogin"));
+            string screen = null;
+            var requests = Phone.Requests(() => screen = device.Do("tap btnLogin"));
+            Assert.Contains("-- toast: Invalid Login Credentials", screen);
             Assert.IsType<LoginActivity>(device.Top);
+            Assert.Contains(requests, r => r.Contains("action=validateUser"));
+            Assert.DoesNotContain(requests, r => r.Contains("PASSWORD") || r.Contains("wrong"));
         }
 
         [Fact]

@@ -84,6 +84,33 @@ namespace Optimize.Tests
             var screen = device.Do("type hoursText 17");
             Assert.Contains("hoursText EditText \"1\"", screen);
             Assert.Contains("totalHoursText TextView \"9 Hrs\"", screen);
+
+            // After the saved row becomes 10, a 5 typed after the new row's 1 would make the day 25.
+            device.Do("type hoursText#1 10");
+            device.Looper.Run(() => ((Android.Widget.EditText)device.Find("hoursText")).Text += "5");
+            screen = device.Do("show");
+            Assert.Contains("hoursText EditText \"1\"", screen);
+            Assert.Contains("totalHoursText TextView \"11 Hrs\"", screen);
+        }
+
+        [Fact]
+        public void DatePicker_ReachesTheComingSaturday_WestOfUtc()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/Chicago");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var device = Phone.SignedIn();
+                device.Do("tap time_entry_layout_QF");
+                var saturday = DateTime.Today.AddDays(6 - (int)DateTime.Today.DayOfWeek);
+                Assert.Contains(" to " + saturday.ToString("yyyy-MM-dd") + ")", device.Do("tap selectedDateText"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

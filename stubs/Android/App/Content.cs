@@ -60,6 +60,8 @@ namespace Android.Content
             return null;
         }
 
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Device.Current.UnregisterReceiver(receiver);
+
     }
 
     public class ContextWrapper : Context

@@ -285,6 +285,12 @@ namespace StandIn
                 receivers.Add((receiver, filter));
         }
 
+        internal void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers)
+                receivers.RemoveAll(r => r.Receiver == receiver);
+        }
+
         void Broadcast(Intent intent)
         {
             List<BroadcastReceiver> targets;

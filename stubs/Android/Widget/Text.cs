@@ -355,8 +355,9 @@ namespace Android.Widget
         public int DayOfMonth { get; private set; }
 
         internal DateTime Date => new DateTime(Year, Month + 1, DayOfMonth);
-        internal DateTime Min => MinDate == long.MinValue ? DateTime.MinValue : DateTime.UnixEpoch.AddMilliseconds(MinDate).Date;
-        internal DateTime Max => MaxDate == long.MaxValue ? DateTime.MaxValue.Date : DateTime.UnixEpoch.AddMilliseconds(MaxDate).Date;
+        // As on Android, the milliseconds are read in the device's time zone.
+        internal DateTime Min => MinDate == long.MinValue ? DateTime.MinValue : DateTimeOffset.FromUnixTimeMilliseconds(MinDate).LocalDateTime.Date;
+        internal DateTime Max => MaxDate == long.MaxValue ? DateTime.MaxValue.Date : DateTimeOffset.FromUnixTimeMilliseconds(MaxDate).LocalDateTime.Date;
 
         internal bool Allows(DateTime date) => date.Date >= Min && date.Date <= Max;
 
