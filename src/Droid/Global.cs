@@ -362,9 +362,10 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 			try
 			{
 				// The input is milliseconds since the epoch in UTC. For example, 86400000 gives
-				// 1970-01-02 00:00 UTC.
+				// 1970-01-02 00:00 UTC. The result is the device's local time, as the calendar's
+				// dates are, so a day keeps its date east of UTC too.
 				var unixYearZero = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-				return unixYearZero.AddMilliseconds(unixTimeMillis);
+				return unixYearZero.AddMilliseconds(unixTimeMillis).ToLocalTime();
 			}
 			catch (Exception)
 			{

@@ -105,6 +105,23 @@ namespace Optimize.Tests
             return device;
         }
 
+        /// <summary>Runs act on a phone set to the given time zone.</summary>
+        public static void InZone(string zone, Action act)
+        {
+            var saved = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", saved);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         /// <summary>The app's HTTP requests (method and address) while act runs.</summary>
         public static List<string> Requests(Action act)
         {

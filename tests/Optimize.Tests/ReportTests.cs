@@ -14,7 +14,7 @@ namespace Optimize.Tests
         static string Month(DateTime day) => day.ToString("yyyy-MM");
 
         [Fact]
-        public void MyReports_ShowsASeededDaysHoursAndTheMonthTotal()
+        public void MyReports_ShowsASeededDaysHoursAndTheMonthTotal() => Phone.InZone("Asia/Kolkata", () =>
         {
             var device = Phone.SignedIn();
             device.Do("tap my_report_layout_QF");
@@ -25,7 +25,7 @@ namespace Optimize.Tests
             Assert.Contains(" / \"" + hours + "\" " + (hours < 8 ? "#f44336" : "#4caf50"), screen.Split('\n').Single(l => l.Contains(day.ToString("yyyy-MM-dd"))));
             float total = Phone.Store.Entries.Where(e => e.PeopleRecordId == 1001 && e.Date.Month == day.Month).Sum(e => e.Hours);
             Assert.Contains("txtVwTotalHours TextView \"" + total + " Hrs\"", screen);
-        }
+        });
 
         [Fact]
         public void DueTimeEntry_TappingADueDayOpensTimeEntryOnThatDate()

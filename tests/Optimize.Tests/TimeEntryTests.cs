@@ -94,23 +94,12 @@ namespace Optimize.Tests
         }
 
         [Fact]
-        public void DatePicker_ReachesTheComingSaturday_WestOfUtc()
+        public void DatePicker_ReachesTheComingSaturday_WestOfUtc() => Phone.InZone("America/Chicago", () =>
         {
-            var zone = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", "America/Chicago");
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                var device = Phone.SignedIn();
-                device.Do("tap time_entry_layout_QF");
-                var saturday = DateTime.Today.AddDays(6 - (int)DateTime.Today.DayOfWeek);
-                Assert.Contains(" to " + saturday.ToString("yyyy-MM-dd") + ")", device.Do("tap selectedDateText"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", zone);
-                TimeZoneInfo.ClearCachedData();
-            }
-        }
+            var device = Phone.SignedIn();
+            device.Do("tap time_entry_layout_QF");
+            var saturday = DateTime.Today.AddDays(6 - (int)DateTime.Today.DayOfWeek);
+            Assert.Contains(" to " + saturday.ToString("yyyy-MM-dd") + ")", device.Do("tap selectedDateText"));
+        });
     }
 }
