@@ -370,8 +370,10 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 dayTxtView.TextAlignment = TextAlignment.Center;
                 dayTxtView.Gravity = GravityFlags.Center;
 
-                // Days from months outside the selectable range are drawn in gray.
-                if (data.Date < new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-2) || data.Date >= new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1))
+                // Days from months outside the selectable range, the three months from rangeDate,
+                // are drawn in gray.
+                DateTime rangeDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-2);
+                if (data.Date < rangeDate || data.Date >= rangeDate.AddMonths(3))
                     dayTxtView.SetTextColor(Android.Graphics.Color.Gray);
                 else
                     dayTxtView.SetTextColor(Android.Graphics.Color.Rgb(8, 40, 88));
@@ -391,7 +393,6 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 hrTxtView.TextAlignment = TextAlignment.Center;
                 hrTxtView.SetPadding(0, 0, 30, 0);
 
-                DateTime rangeDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(-2);
                 if (Vm.MyReportList != null && Vm.MyReportList.Count != 0)
                 {
                     if (param != "DueDate" && Vm.MyReportList != null)
