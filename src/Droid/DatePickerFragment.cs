@@ -69,41 +69,41 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         Android.App.AlertDialog.ThemeHoloLight, this, currently.Year, currently.Month - 1, currently.Day);
                 }
 
-                DateTime minDate = new DateTime(1970, 1, 1);
-                DateTime maxDays;
+                DateTime unixEpoch = new DateTime(1970, 1, 1);
+                DateTime maxDate;
 
                 //min date - 2month-1
                 DateTime dateNow = DateTime.Now;
                 // Example: on 15 May this is 1 March, the first day of the month two months back.
-                var lastDate = new DateTime(dateNow.Year, dateNow.Month, 1).AddMonths(-2);
+                var minDate = new DateTime(dateNow.Year, dateNow.Month, 1).AddMonths(-2);
 
                 var validateDate = Vm.validateServerDate();
                 var utcNow = DateTime.UtcNow;
                 // Shifts UTC back five hours when daylight saving is reported and six otherwise,
                 // to get the fallback end date.
-                var ausDT = utcNow.IsDaylightSavingTime() ? utcNow.AddHours(-5) : utcNow.AddHours(-6);
+                var serverTime = utcNow.IsDaylightSavingTime() ? utcNow.AddHours(-5) : utcNow.AddHours(-6);
                 if(validateDate)
                 {
                     // Counts days until Saturday; Sunday is 0 and Saturday is 6, so on a Wednesday
                     // (3) this is 3.
                     int daySpan = (int)DayOfWeek.Saturday - (int)DateTime.Now.Date.DayOfWeek;
-                    DateTime dayGMT = ((DateTime)DateTime.Now).Date.AddDays((double)daySpan);
+                    DateTime comingSaturday = DateTime.Now.Date.AddDays(daySpan);
 
                     // When the server date checks out, entries are allowed up to the coming
                     // Saturday.
-                    maxDays = dayGMT;
+                    maxDate = comingSaturday;
                 }
                 else
                 {
-                    maxDays = ausDT.Date;
+                    maxDate = serverTime.Date;
                 }
 
                 // The picker takes milliseconds since 1 January 1970 UTC. These come from local
                 // dates, so the local offset is taken off to land on their local midnight.
-                long mindateLong = (long)(lastDate.Date - minDate.Date - TimeZoneInfo.Local.GetUtcOffset(lastDate.Date)).TotalMilliseconds;
-                long maxDateLong = (long)(maxDays.Date - minDate.Date - TimeZoneInfo.Local.GetUtcOffset(maxDays.Date)).TotalMilliseconds;
+                long minDateLong = (long)(minDate.Date - unixEpoch.Date - TimeZoneInfo.Local.GetUtcOffset(minDate.Date)).TotalMilliseconds;
+                long maxDateLong = (long)(maxDate.Date - unixEpoch.Date - TimeZoneInfo.Local.GetUtcOffset(maxDate.Date)).TotalMilliseconds;
 
-                dialog.DatePicker.MinDate = mindateLong;
+                dialog.DatePicker.MinDate = minDateLong;
                 dialog.DatePicker.MaxDate = maxDateLong;
                 dialog.SetTitle("");
 

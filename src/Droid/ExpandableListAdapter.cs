@@ -135,25 +135,25 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         {
             try
             {
-                var c = new TimeEntryViewHolder();
-                c.groupPosition = groupPosition;
+                var holder = new TimeEntryViewHolder();
+                holder.groupPosition = groupPosition;
                 if (convertView == null)
                 {
 
                     convertView = App.activity.LayoutInflater.Inflate(Resource.Layout.list_group, parent, false);
 
-                    c.lblListHeader = (TextView)convertView.FindViewById(Resource.Id.lblListHeader);
-                    c.headerHourText = (TextView)convertView.FindViewById(Resource.Id.headerHourText);
-                    c.cancelButton = (ImageView)convertView.FindViewById(Resource.Id.cancelButton);
+                    holder.lblListHeader = (TextView)convertView.FindViewById(Resource.Id.lblListHeader);
+                    holder.headerHourText = (TextView)convertView.FindViewById(Resource.Id.headerHourText);
+                    holder.cancelButton = (ImageView)convertView.FindViewById(Resource.Id.cancelButton);
                     // Unsubscribing before subscribing keeps one handler per inflated view, so the
                     // delete does not fire twice.
-                    c.cancelButton.Click -= CancelButton_Click;
-                    c.cancelButton.Click += CancelButton_Click;
-                    convertView.Tag = c;
+                    holder.cancelButton.Click -= CancelButton_Click;
+                    holder.cancelButton.Click += CancelButton_Click;
+                    convertView.Tag = holder;
                 }
                 else
                 {
-                    c = (TimeEntryViewHolder)convertView.Tag;
+                    holder = (TimeEntryViewHolder)convertView.Tag;
                 }
 
 
@@ -163,7 +163,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     // entries below move up and take their new index, and CancelButton_Click
                     // relies on this.
                     _listDataHeader[groupPosition].HeaderId = groupPosition.ToString();
-                    c.lblListHeader.Text = _listDataHeader[groupPosition].Title.ToString();
+                    holder.lblListHeader.Text = _listDataHeader[groupPosition].Title.ToString();
                    
                     if (String.IsNullOrEmpty(_listDataHeader[groupPosition].Hours))
                     {
@@ -171,15 +171,15 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         // a number to show.
                         _listDataHeader[groupPosition].Hours = "0";
                     }
-                    c.headerHourText.Text = _listDataHeader[groupPosition].Hours.ToString();
+                    holder.headerHourText.Text = _listDataHeader[groupPosition].Hours.ToString();
                     // The position is carried in ContentDescription, and the click handlers read
                     // it back with int.Parse. It must always be a plain integer.
-                    c.cancelButton.ContentDescription = (groupPosition.ToString());
+                    holder.cancelButton.ContentDescription = (groupPosition.ToString());
                     _listDataHeader[groupPosition].HeaderId = groupPosition.ToString();
                     // This tag lets HoursText_TextChanged find the header for the same entry
                     // through FindViewWithTag. Because the tag is built from the position, the
                     // header and the editor stay matched only while both use the same index.
-                    c.headerHourText.Tag = ("headerHourText_" + _listDataHeader[groupPosition].HeaderId);
+                    holder.headerHourText.Tag = ("headerHourText_" + _listDataHeader[groupPosition].HeaderId);
                 }
                 return convertView;
             }
@@ -203,23 +203,23 @@ namespace ZenneTia.TordaBex.Optimize.Droid
             {
 
 
-                var c = new TimeEntryViewHolder();
-                c.childPosition = childPosition;
-                c.groupPosition = groupPosition;
+                var holder = new TimeEntryViewHolder();
+                holder.childPosition = childPosition;
+                holder.groupPosition = groupPosition;
                 if (convertView == null)
                 {
                     convertView = App.activity.LayoutInflater.Inflate(Resource.Layout.list_item, parent, false);
-                    c.projectTypeText = convertView.FindViewById<TextView>(Resource.Id.projectTypeText);
-                    c.groupSpinner = convertView.FindViewById<Spinner>(Resource.Id.groupSpinner);
-                    c.taskSpinner = convertView.FindViewById<Spinner>(Resource.Id.taskSpinner);
-                    c.commentsText = convertView.FindViewById<EditText>(Resource.Id.commentsText);
-                    c.hoursText = convertView.FindViewById<EditText>(Resource.Id.hoursText);
-                    c.hoursText.SetSelection(c.hoursText.Text.Length);
+                    holder.projectTypeText = convertView.FindViewById<TextView>(Resource.Id.projectTypeText);
+                    holder.groupSpinner = convertView.FindViewById<Spinner>(Resource.Id.groupSpinner);
+                    holder.taskSpinner = convertView.FindViewById<Spinner>(Resource.Id.taskSpinner);
+                    holder.commentsText = convertView.FindViewById<EditText>(Resource.Id.commentsText);
+                    holder.hoursText = convertView.FindViewById<EditText>(Resource.Id.hoursText);
+                    holder.hoursText.SetSelection(holder.hoursText.Text.Length);
                     // Unlike the other handlers, this one is added without removing it first. It
                     // is only reached when a new view is inflated.
-                    c.commentsText.AfterTextChanged += CommentsText_AfterTextChanged; ;
-                    c.hoursText.TextChanged -= HoursText_TextChanged;
-                    c.hoursText.TextChanged += HoursText_TextChanged; ;
+                    holder.commentsText.AfterTextChanged += CommentsText_AfterTextChanged; ;
+                    holder.hoursText.TextChanged -= HoursText_TextChanged;
+                    holder.hoursText.TextChanged += HoursText_TextChanged; ;
 
                     // Groups with ListId 0 are left out. The list is sorted and deduplicated, so a
                     // spinner position maps to one group name.
@@ -228,36 +228,36 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     groupAdapter = new ArrayAdapter<string>(App.activity, Resource.Layout.spinner_textview_layout, taskGroupList);
 
                     groupAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                    c.groupSpinner.Adapter = groupAdapter;
-                    c.groupSpinner.ItemSelected -= GroupSpinner_ItemSelected;
-                    c.groupSpinner.ItemSelected += GroupSpinner_ItemSelected;
-                    c.taskSpinner.ItemSelected -= TaskSpinner_ItemSelected;
-                    c.taskSpinner.ItemSelected += TaskSpinner_ItemSelected;
-                    convertView.Tag = c;
+                    holder.groupSpinner.Adapter = groupAdapter;
+                    holder.groupSpinner.ItemSelected -= GroupSpinner_ItemSelected;
+                    holder.groupSpinner.ItemSelected += GroupSpinner_ItemSelected;
+                    holder.taskSpinner.ItemSelected -= TaskSpinner_ItemSelected;
+                    holder.taskSpinner.ItemSelected += TaskSpinner_ItemSelected;
+                    convertView.Tag = holder;
                 }
                 else
                 {
-                    c = (TimeEntryViewHolder)convertView.Tag;
+                    holder = (TimeEntryViewHolder)convertView.Tag;
                 }
 
                 // A recycled view can now belong to another entry, so the index stored in
                 // ContentDescription and the lookup tags are set again on every bind.
-                c.groupSpinner.ContentDescription = (groupPosition.ToString());
-                c.groupSpinner.Tag = ("GroupSpinner_" + groupPosition.ToString());
-                c.taskSpinner.ContentDescription = (groupPosition.ToString());
-                c.taskSpinner.Tag = ("TaskSpinner_" + groupPosition.ToString());
-                c.hoursText.ContentDescription = (groupPosition.ToString());
-                c.commentsText.ContentDescription = (groupPosition.ToString());
+                holder.groupSpinner.ContentDescription = (groupPosition.ToString());
+                holder.groupSpinner.Tag = ("GroupSpinner_" + groupPosition.ToString());
+                holder.taskSpinner.ContentDescription = (groupPosition.ToString());
+                holder.taskSpinner.Tag = ("TaskSpinner_" + groupPosition.ToString());
+                holder.hoursText.ContentDescription = (groupPosition.ToString());
+                holder.commentsText.ContentDescription = (groupPosition.ToString());
 
                 if (_listDataHeader.Count != 0)
                 {
-                    c.projectTypeText.Text = _listDataHeader[groupPosition].ProjectType;
-                    c.commentsText.Text = _listDataHeader[groupPosition].Comments;
-                    c.hoursText.Text = _listDataHeader[groupPosition].Hours;
+                    holder.projectTypeText.Text = _listDataHeader[groupPosition].ProjectType;
+                    holder.commentsText.Text = _listDataHeader[groupPosition].Comments;
+                    holder.hoursText.Text = _listDataHeader[groupPosition].Hours;
                     // A stored "0" is shown as an empty box, so typing does not add to a leading
                     // zero.
-                    if (c.hoursText.Text == "0")
-                        c.hoursText.Text = "";
+                    if (holder.hoursText.Text == "0")
+                        holder.hoursText.Text = "";
 
                     if (String.IsNullOrEmpty(_listDataHeader[groupPosition].TaskGroup))
                     {
@@ -267,7 +267,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     }
                     // GetPosition returns -1 when the group is not in the list, and SetSelection
                     // is then given -1.
-                    c.groupSpinner.SetSelection(groupAdapter.GetPosition(_listDataHeader[groupPosition].TaskGroup));
+                    holder.groupSpinner.SetSelection(groupAdapter.GetPosition(_listDataHeader[groupPosition].TaskGroup));
 
                     // Finds the id of the chosen group, which the task types use as their parent.
                     // FirstOrDefault gives 0 when no group matches. ParentId is shared and is read
@@ -281,18 +281,18 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                     // The adapter is cleared before the new one is set, so the spinner always
                     // rebuilds from the current group's tasks.
-                    c.taskSpinner.Adapter = null;
+                    holder.taskSpinner.Adapter = null;
                     taskAdapter = new ArrayAdapter<string>(App.activity, Resource.Layout.spinner_textview_layout, taskList);
                     taskAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                    c.taskSpinner.Adapter = taskAdapter;
+                    holder.taskSpinner.Adapter = taskAdapter;
 
                     if (!String.IsNullOrEmpty(_listDataHeader[groupPosition].Task))
                     {
-                        c.taskSpinner.SetSelection(taskAdapter.GetPosition(_listDataHeader[groupPosition].Task));
+                        holder.taskSpinner.SetSelection(taskAdapter.GetPosition(_listDataHeader[groupPosition].Task));
                     }
                     else
                     {
-                        c.taskSpinner.SetSelection(taskAdapter.GetPosition("Select Task"));
+                        holder.taskSpinner.SetSelection(taskAdapter.GetPosition("Select Task"));
                     }
                   
 
@@ -303,17 +303,17 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 {
                     if (Vm.Items[groupPosition]?.TimeEntryList[0]?.SystemManagedTimeEntry?.ToLower() == "true")
                     {
-                        c.groupSpinner.Enabled = false;
-                        c.taskSpinner.Enabled = false;
-                        c.hoursText.Enabled = false;
-                        c.commentsText.Enabled = false;
+                        holder.groupSpinner.Enabled = false;
+                        holder.taskSpinner.Enabled = false;
+                        holder.hoursText.Enabled = false;
+                        holder.commentsText.Enabled = false;
                     }
                     else if (Vm.Items[groupPosition]?.TimeEntryList[0]?.SystemManagedTimeEntry?.ToLower() == "false")
                     {
-                        c.groupSpinner.Enabled = true;
-                        c.taskSpinner.Enabled = true;
-                        c.hoursText.Enabled = true;
-                        c.commentsText.Enabled = true;
+                        holder.groupSpinner.Enabled = true;
+                        holder.taskSpinner.Enabled = true;
+                        holder.hoursText.Enabled = true;
+                        holder.commentsText.Enabled = true;
                     }
                 }
                 return convertView;
@@ -542,9 +542,9 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                                         // Counts the dot plus the digits after it, so a value
                                         // greater than 3 means more than two decimals. 1.234 is
                                         // truncated to 1.23, not rounded.
-                                        var TempValue = NewValue.ToString().Substring(NewValue.ToString().IndexOf(".")).Length;
+                                        var fractionLength = NewValue.ToString().Substring(NewValue.ToString().IndexOf(".")).Length;
 
-                                        if (TempValue > 3)
+                                        if (fractionLength > 3)
                                         {
                                             et.Text = (Math.Truncate(NewValue * 100) / 100).ToString();
                                         }

@@ -551,8 +551,8 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     MenuInflater.Inflate(Resource.Menu.menu, menu);
 
 
-                    var menuitem = menu.FindItem(Resource.Id.action_Hours).ActionView;
-                    totalHrTxtView = (TextView)menuitem.FindViewById(Resource.Id.txtVwTotalHours);
+                    var actionView = menu.FindItem(Resource.Id.action_Hours).ActionView;
+                    totalHrTxtView = (TextView)actionView.FindViewById(Resource.Id.txtVwTotalHours);
                     // The binding is kept in the list so it stays alive for the life of the
                     // screen.
                     bindings.Add(this.SetBinding(() => Vm.TotalHours, () => totalHrTxtView.Text));

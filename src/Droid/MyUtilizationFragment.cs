@@ -31,7 +31,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
     {
         private PlotView Pie { get; set; }
         private FloatingActionMenu floatingMenu;
-        private FloatingActionButton floatButton1;
+        private FloatingActionButton floatButton;
         List<SpinnerClass> buttonList = new List<SpinnerClass>();
         Button weekButton, monthButton, lastThreeMonthButton;
         StringEnum stringEnum;
@@ -262,7 +262,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                 var fillColorList = new List<Android.Graphics.Color>();
                 if (App.KPIChartDataList != null && App.KPIChartDataList.Count != 0)
-                    kpichartdatalist = App.KPIChartDataList.Where(x => x.ChartTpye.ToLower() == Vm.SelectedSpinnerType.ToLower() && x.AvgHours > 0).ToList();
+                    kpichartdatalist = App.KPIChartDataList.Where(x => x.ChartType.ToLower() == Vm.SelectedSpinnerType.ToLower() && x.AvgHours > 0).ToList();
 
                 List<LegendModel> legendModelList = new List<LegendModel>();
 
@@ -299,21 +299,21 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                     foreach (var item in legendModelList)
                 {
-                        floatButton1 = new FloatingActionButton(Context);
+                        floatButton = new FloatingActionButton(Context);
                         floatingLabel = new TextView(Context);
                         
-                        floatButton1.ShowButtonInMenu(true);
-                        floatButton1.LabelText = item.LegendText + " - " + item.AvgHrs + "%";
-                        floatButton1.ColorNormal = (int)item.LegendColor;
+                        floatButton.ShowButtonInMenu(true);
+                        floatButton.LabelText = item.LegendText + " - " + item.AvgHrs + "%";
+                        floatButton.ColorNormal = (int)item.LegendColor;
 
                         floatingLabel.Text = item.AvgHrs;
-                        floatButton1.LayoutParameters = new ViewGroup.LayoutParams(
+                        floatButton.LayoutParameters = new ViewGroup.LayoutParams(
                                                               ViewGroup.LayoutParams.WrapContent,
                                                               ViewGroup.LayoutParams.WrapContent);
-                        floatButton1.ButtonSize = 1;
+                        floatButton.ButtonSize = 1;
 
-                        floatButton1.Visibility = ViewStates.Visible;
-                        floatingMenu.AddMenuButton(floatButton1);
+                        floatButton.Visibility = ViewStates.Visible;
+                        floatingMenu.AddMenuButton(floatButton);
                 }
 
                 // The series is only added when there is data; otherwise the model is returned
@@ -341,7 +341,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         {
             try
             {
-                // These period strings must match the ChartTpye values in the chart data, ignoring
+                // These period strings must match the ChartType values in the chart data, ignoring
                 // case.
                 Vm.SelectedSpinnerType = "LAST 3 MONTHS";
                 ChangeButtonProperty(lastThreeMonthButton, threeMonthsTxtView);
@@ -420,7 +420,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 base.OnDetach();
                 Pie = null;
                 floatingMenu = null;
-                floatButton1 = null;
+                floatButton = null;
                 weekButton = monthButton = lastThreeMonthButton = null;
                 buttonList = null;
                 stringEnum = null;

@@ -161,14 +161,14 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 base.OnResume();
                 // Started on every resume, so returning to the splash screen starts another
                 // loader.
-                LoadAnimationAsync _loadorders = new LoadAnimationAsync();
+                LoadAnimationAsync loadAnimation = new LoadAnimationAsync();
                 // Below API 11 plain Execute already runs in parallel, and from 11 on it runs
                 // tasks one at a time, so the executor is named to keep the animation loader from
                 // waiting behind other AsyncTasks.
                 if ((int)Build.VERSION.SdkInt >= 11)
-                    _loadorders.ExecuteOnExecutor(AsyncTask.ThreadPoolExecutor);
+                    loadAnimation.ExecuteOnExecutor(AsyncTask.ThreadPoolExecutor);
                 else
-                    _loadorders.Execute();
+                    loadAnimation.Execute();
             }
             catch (Exception ex)
             {

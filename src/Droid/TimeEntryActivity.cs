@@ -221,7 +221,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         {
             try
             {
-                if (Vm.GetPrevioustDate(Vm.SelectedDate))
+                if (Vm.GetPreviousDate(Vm.SelectedDate))
                 {
                     var day = Vm.newDate;
                     AskToContinue(() => ShowDay(day));

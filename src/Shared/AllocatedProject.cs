@@ -24,7 +24,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         public long? TririgaId { get; set; }
         public long? WorkTaskId { get; set; }
         /// <summary>
-        /// Read by GetAlloctedProjectMaxUpdatedDate to find this table's latest change.
+        /// Read by GetAllocatedProjectMaxUpdatedDate to find this table's latest change.
         /// </summary>
         public DateTime LastModifiedDate { get; set; }
         public string TaskName { get; set; }

@@ -254,7 +254,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// </summary>
         /// <param name="dateStr"></param>
         /// <returns></returns>
-        public DateTime GetFormatTableDate(string dateStr)
+        public DateTime GetFormattableDate(string dateStr)
         {
             DateTime formattableDate = new DateTime();
             try

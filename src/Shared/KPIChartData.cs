@@ -5,7 +5,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
     /// </summary>
     public class KPIChartData
     {
-        public string ChartTpye { get; set; }
+        public string ChartType { get; set; }
         public string Billability { get; set; }
         public double BillabilityHours { get; set; }
         public double AvgHours { get; set; }

@@ -132,7 +132,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 return Constants.SyncDate;
             }
         }
-        public DateTime GetAlloctedProjectMaxUpdatedDate()
+        public DateTime GetAllocatedProjectMaxUpdatedDate()
         {
             try
             {

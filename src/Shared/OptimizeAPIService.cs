@@ -160,7 +160,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 if (App.NetworkStatus)
                 {
                     var _allocatedProjectUri = new StringBuilder();
-                    DateTime datetime = OptDatabaseService.DefaultService.GetAlloctedProjectMaxUpdatedDate();
+                    DateTime datetime = OptDatabaseService.DefaultService.GetAllocatedProjectMaxUpdatedDate();
 
                     _allocatedProjectUri.Append(Constants.Trirriga_API_URL);
                     _allocatedProjectUri.Append(Constants.ALLOCATED_PROJECTS_ACTION);

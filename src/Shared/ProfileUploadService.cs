@@ -44,10 +44,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             string host = Constants.FTP_FTPUrl;
             string username = Constants.FTP_UserName;
             string password = Constants.FTP_Password;
-            var remoteDirectory = string.Format(Constants.FTP_FOLDER_NAME + App.UserDetails.User.UserName + "_Profile.png");
+            var remotePath = string.Format(Constants.FTP_FOLDER_NAME + App.UserDetails.User.UserName + "_Profile.png");
 
-            string localDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), App.UserDetails.User.UserName + "_Profile.png");
-            Android.Net.Uri _uri = Android.Net.Uri.FromFile(new Java.IO.File(localDirectory));
+            string localPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), App.UserDetails.User.UserName + "_Profile.png");
 
             _devicePlatform = "Android";
 
@@ -57,16 +56,15 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 {
                     sftp.Connect();
 
-                    using (FileStream fileStream = new FileStream(localDirectory, FileMode.Create, FileAccess.ReadWrite))
+                    using (FileStream fileStream = new FileStream(localPath, FileMode.Create, FileAccess.ReadWrite))
                     {
-                        sftp.DownloadFile(remoteDirectory, fileStream);
+                        sftp.DownloadFile(remotePath, fileStream);
                     }
 
-                    string path = localDirectory + App.UserDetails.User.UserName + "_Profile.png";
                     if (_devicePlatform == "iOS")
-                        App.UserDetails.User.ProfileUrl = localDirectory;
+                        App.UserDetails.User.ProfileUrl = localPath;
                     else if (_devicePlatform == "Android")
-                        App.UserDetails.User.ProfileUrl = localDirectory;
+                        App.UserDetails.User.ProfileUrl = localPath;
 
                     sftp.Disconnect();
                 }

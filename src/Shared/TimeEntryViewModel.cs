@@ -333,13 +333,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 // -1, on a Sunday 5.
                 int startOfWeek = 5;
                 int diff = startOfWeek - (int)DateTime.Now.DayOfWeek;
-                DateTime startOfSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
+                DateTime thisFriday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
                 // Before that Friday the step is one day, or Friday to Monday when weekends are
                 // off. On that Friday only a weekend-enabled step to Saturday is allowed. Past it,
                 // every step is refused.
-                if (todayDate.Date <= startOfSaturday)
+                if (todayDate.Date <= thisFriday)
                 {
-                    if (todayDate.Date < startOfSaturday)
+                    if (todayDate.Date < thisFriday)
                     {
                         string myDate = todayDate.ToLongDateString();
 
@@ -365,7 +365,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                         }
 
                     }
-                    else if (todayDate.Date == startOfSaturday && IsEnableWeekend)
+                    else if (todayDate.Date == thisFriday && IsEnableWeekend)
                     {
                         newDate = todayDate.AddDays(1);
                     }
@@ -429,10 +429,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 newDate = new DateTime();
                 int startOfWeek = (int)DayOfWeek.Friday;
                 int diff = startOfWeek - (int)DateTime.Now.DayOfWeek;
-                DateTime startOfSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
-                if (todayDate.Date <= startOfSaturday)
+                DateTime thisFriday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
+                if (todayDate.Date <= thisFriday)
                 {
-                    if (todayDate.Date < startOfSaturday)
+                    if (todayDate.Date < thisFriday)
                     {
                         string myDate = todayDate.ToLongDateString();
 
@@ -457,7 +457,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             }
                         }
                     }
-                    else if (todayDate.Date == startOfSaturday && IsEnableWeekend)
+                    else if (todayDate.Date == thisFriday && IsEnableWeekend)
                     {
                         newDate = todayDate.AddDays(1);
                     }
@@ -505,7 +505,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// Moves the selected day back one allowed day into newDate. There is no lower bound on the
         /// day itself, only the month check.
         /// </summary>
-        public bool GetPrevioustDate(string selectedDate)
+        public bool GetPreviousDate(string selectedDate)
         {
             try
             {
@@ -516,12 +516,12 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 // the catch returns false.
                 DateTime.TryParse(selectedDate, out todayDate);
                 newDate = new DateTime();
-                // 6 is Saturday, so startOfSunday is the Saturday of the current
-                // Sunday-to-Saturday week. On a Sunday diff is 6, on a Saturday 0.
+                // thisSaturday is the Saturday of the current Sunday-to-Saturday week. On a
+                // Sunday diff is 6, on a Saturday 0.
                 int startOfWeek = (int)DayOfWeek.Saturday;
                 int diff = startOfWeek - (int)DateTime.Now.DayOfWeek;
-                DateTime startOfSunday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
-                if (todayDate.Date <= startOfSunday)
+                DateTime thisSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
+                if (todayDate.Date <= thisSaturday)
                 {
                     string myDate = todayDate.ToLongDateString();
 
@@ -567,13 +567,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "GetPrevioustDate");
+                GenericMethods.SendCrashedMail(ex, "GetPreviousDate");
                 return false;
             }
         }
 
         /// <summary>
-        /// Applies the same rules as GetPrevioustDate. The newDate set here is the source day
+        /// Applies the same rules as GetPreviousDate. The newDate set here is the source day
         /// ExecuteRefreshCommand loads when IsCopyFromPrevious is on.
         /// </summary>
         public bool CopyFromPreviousDay(string currentDate)
@@ -587,8 +587,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 newDate = new DateTime();
                 int startOfWeek = (int)DayOfWeek.Saturday;
                 int diff = startOfWeek - (int)DateTime.Now.DayOfWeek;
-                DateTime startOfSunday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
-                if (todayDate.Date <= startOfSunday)
+                DateTime thisSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
+                if (todayDate.Date <= thisSaturday)
                 {
                     string myDate = todayDate.ToLongDateString();
 
@@ -630,7 +630,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "GetPrevioustDate");
+                GenericMethods.SendCrashedMail(ex, "GetPreviousDate");
                 return false;
             }
         }
@@ -641,7 +641,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             try
             {
                 string validateResult = string.Empty;
-                TimeEntryTrirrigaService service = new TimeEntryTrirrigaService();
                 // Each row is saved on its own. If a later row throws, for example float.Parse on
                 // its hours, the earlier rows stay saved and an empty string is returned.
                 for (int index = 0; index < Items.Count; index++)
@@ -1077,11 +1076,11 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             for (int loopCounter = 0; loopCounter < 2; loopCounter++)
                             {
                                 requesterReturnModel = service.MultipleDeleteTimeSheetEntry(deletedRecordIds, false);
-                                foreach (RequesterReturnModel obreturnModel in requesterReturnModel)
+                                foreach (RequesterReturnModel retryModel in requesterReturnModel)
                                 {
-                                    if (obreturnModel.Status == "Successful")
+                                    if (retryModel.Status == "Successful")
                                     {
-                                        validateResult = obreturnModel.Status;
+                                        validateResult = retryModel.Status;
                                         loopCounter = 2;
                                     }
                                 }
@@ -1100,14 +1099,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         }
 
         /// <summary>
-        /// Replaces Items with a copy of Items1. A null Items1 throws in the collection
-        /// constructor, and the catch returns false.
+        /// Replaces Items with a copy of itemsToDelete. A null itemsToDelete throws in the
+        /// collection constructor, and the catch returns false.
         /// </summary>
-        public bool DeletePrevList(List<TimeEntryCollection> Items1)
+        public bool DeletePrevList(List<TimeEntryCollection> itemsToDelete)
         {
             try
             {
-                Items = new ObservableCollection<TimeEntryCollection>(Items1);
+                Items = new ObservableCollection<TimeEntryCollection>(itemsToDelete);
                 if (Items != null && Items.Count != 0)
                 {
                     if (App.NetworkStatus)
@@ -1371,13 +1370,11 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 ////Set Button Visibility based on data availablity.
                 DateTime selectedDates;
                 DateTime.TryParse(SelectedDate, out selectedDates);
-                var okButton = new List<TimeEntry>();
                 // Dates are compared as short date strings, so the time of day is ignored.
-                okButton = App.TimeEntryList.Where(x => x.Date.ToShortDateString() == selectedDates.Date.ToShortDateString()).ToList();
-                List<TimeEntryCollection> vmData;
-                vmData = Items.ToList();
-                var tempList = okButton.Where(p => !vmData.Any(l => p.TimeEntryTaskGroup == l.TaskGroup && p.TaskType == l.Task && p.Hours == float.Parse(l.Hours) && p.Comment == l.Comments)).ToList();
-                if (tempList.Count > 0 || vmData.Count != okButton.Count)
+                var savedEntries = App.TimeEntryList.Where(x => x.Date.ToShortDateString() == selectedDates.Date.ToShortDateString()).ToList();
+                List<TimeEntryCollection> vmData = Items.ToList();
+                var tempList = savedEntries.Where(p => !vmData.Any(l => p.TimeEntryTaskGroup == l.TaskGroup && p.TaskType == l.Task && p.Hours == float.Parse(l.Hours) && p.Comment == l.Comments)).ToList();
+                if (tempList.Count > 0 || vmData.Count != savedEntries.Count)
                 {
                     IsButtonSelected = true;
                 }
@@ -1479,8 +1476,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             }
                             else if (todayDate.DayOfWeek == DayOfWeek.Saturday)
                             {
-                                DateTime sunday = todayDate.AddDays(-1);
-                                SelectedDate = sunday.ToString("ddd, dd MMM yyyy", CultureInfo.InvariantCulture);
+                                DateTime friday = todayDate.AddDays(-1);
+                                SelectedDate = friday.ToString("ddd, dd MMM yyyy", CultureInfo.InvariantCulture);
                             }
                         }
                         else
@@ -1510,8 +1507,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                 }
                                 else
                                 {
-                                    DateTime sunday = todayDate.AddDays(-1);
-                                    SelectedDate = sunday.ToString("ddd, dd MMM yyyy", CultureInfo.InvariantCulture);
+                                    DateTime yesterday = todayDate.AddDays(-1);
+                                    SelectedDate = yesterday.ToString("ddd, dd MMM yyyy", CultureInfo.InvariantCulture);
                                     DateTime.TryParse(SelectedDate, out todayDate);
                                 }
                             }

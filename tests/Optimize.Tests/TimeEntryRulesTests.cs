@@ -62,18 +62,18 @@ namespace Optimize.Tests
             var vm = new TimeEntryViewModel();
             var today = DateTime.Today;
             var lastMonday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7) - 7);
-            Assert.True(vm.GetPrevioustDate(Day(lastMonday)));
+            Assert.True(vm.GetPreviousDate(Day(lastMonday)));
             Assert.Equal(lastMonday.AddDays(-3), vm.newDate);
-            Assert.False(vm.GetPrevioustDate(Day(lastMonday.AddDays(-1))));
+            Assert.False(vm.GetPreviousDate(Day(lastMonday.AddDays(-1))));
             Assert.Equal("Please enable weekend time entry!", vm.AlertMessage);
-            Assert.False(vm.GetPrevioustDate(Day(today.AddDays(14))));
+            Assert.False(vm.GetPreviousDate(Day(today.AddDays(14))));
             Assert.Equal("Time entry cannot be filled for future dates!", vm.AlertMessage);
             vm.IsEnableWeekend = true;
-            Assert.True(vm.GetPrevioustDate(Day(lastMonday)));
+            Assert.True(vm.GetPreviousDate(Day(lastMonday)));
             Assert.Equal(lastMonday.AddDays(-1), vm.newDate);
             if (today.Month >= 4)
             {
-                Assert.False(vm.GetPrevioustDate(Day(new DateTime(today.Year, today.Month, 1).AddMonths(-2))));
+                Assert.False(vm.GetPreviousDate(Day(new DateTime(today.Year, today.Month, 1).AddMonths(-2))));
                 Assert.Equal("Previous month dates cannot be selected!", vm.AlertMessage);
             }
         }

@@ -79,20 +79,20 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                                                               // months back up to the coming Saturday. On
                                                                               // Wednesday 15 May that is 1 February to Saturday 18
                                                                               // May, so the current month is included too.
-                                                                              DateTime firstday = DateTime.Today;
+                                                                              DateTime today = DateTime.Today;
 
-                                                                              var first = new DateTime(firstday.Year, firstday.Month, 1);
+                                                                              var firstOfMonth = new DateTime(today.Year, today.Month, 1);
 
-                                                                              DateTime first1 = first.AddMonths(-3);
+                                                                              DateTime rangeStart = firstOfMonth.AddMonths(-3);
                                                                               // Sunday is 0, so on Sunday this adds 6 days and on
                                                                               // Saturday it adds 0.
-                                                                              int i = 6 - (int)DateTime.Now.DayOfWeek;
-                                                                              DateTime last1 = firstday.AddDays(i);
+                                                                              int daysToSaturday = (int)DayOfWeek.Saturday - (int)DateTime.Now.DayOfWeek;
+                                                                              DateTime rangeEnd = today.AddDays(daysToSaturday);
 
                                                                               // Only entries dated inside the range count; Date is
                                                                               // compared with its time part, so an entry on the
                                                                               // end day after midnight falls outside.
-                                                                              List<TimeEntry> TimeEntries = App.TimeEntryList.Where(x => x.Date >= first1 && x.Date <= last1).ToList();
+                                                                              List<TimeEntry> TimeEntries = App.TimeEntryList.Where(x => x.Date >= rangeStart && x.Date <= rangeEnd).ToList();
                                                                               // Billability must match these exact strings with
                                                                               // case; other values are left out of all three
                                                                               // totals.
@@ -102,14 +102,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                                                           } else if (param.ToLower() == "monthly" || param.ToLower() == "last month")
                                                                           {
 
-                                                                              DateTime days = DateTime.Today;
+                                                                              DateTime today = DateTime.Today;
 
                                                                               // Previous calendar month: on 15 May the range is 1
                                                                               // April to 30 April, and in January it rolls back to
                                                                               // December of the year before.
-                                                                              var first = new DateTime(days.Year, days.Month, 1);
-                                                                              DateTime firstday = first.AddMonths(-1);
-                                                                              DateTime lastday = first.AddDays(-1);
+                                                                              var firstOfMonth = new DateTime(today.Year, today.Month, 1);
+                                                                              DateTime firstday = firstOfMonth.AddMonths(-1);
+                                                                              DateTime lastday = firstOfMonth.AddDays(-1);
 
                                                                               List<TimeEntry> TimeEntries = App.TimeEntryList.Where(x => x.Date >= firstday && x.Date <= lastday).ToList();
 
@@ -155,21 +155,21 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                                                           {
                                                                               Billability = "Non-Billable",
                                                                               AvgHours = Convert.ToDouble(NonBillable),
-                                                                              ChartTpye = param.ToUpper()
+                                                                              ChartType = param.ToUpper()
                                                                           });
 
                                                                           KPIChartList.Add(new KPIChartData()
                                                                           {
                                                                               Billability = "Billable",
                                                                               AvgHours = Convert.ToDouble(Billable),
-                                                                              ChartTpye = param.ToUpper()
+                                                                              ChartType = param.ToUpper()
                                                                           });
 
                                                                           KPIChartList.Add(new KPIChartData()
                                                                           {
                                                                               Billability = "Others",
                                                                               AvgHours = Convert.ToDouble(Other),
-                                                                              ChartTpye = param.ToUpper()
+                                                                              ChartType = param.ToUpper()
                                                                           });
 
                                                                           // A new collection is assigned so the property

@@ -113,10 +113,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
 
                                       // The server copy is always fetched after uploads in this
                                       // branch, even when the twelve-hour clear did not happen.
-                                      using (OptimizeAPIService db = new OptimizeAPIService())
+                                      using (OptimizeAPIService api = new OptimizeAPIService())
                                       {
-                                          db.GetDeletedTimeEntries();
-                                          App.TimeEntryList = db.GetSyncTimeEntry();
+                                          api.GetDeletedTimeEntries();
+                                          App.TimeEntryList = api.GetSyncTimeEntry();
                                       }
                                   }
                               }
@@ -175,10 +175,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                     App.LastOptimizeUseDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                                     ((Droid.Global)App.activity.ApplicationContext).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
 
-                                    using (OptimizeAPIService db = new OptimizeAPIService())
+                                    using (OptimizeAPIService api = new OptimizeAPIService())
                                     {
-                                        db.GetDeletedTimeEntries();
-                                        App.TimeEntryList = db.GetSyncTimeEntry();
+                                        api.GetDeletedTimeEntries();
+                                        App.TimeEntryList = api.GetSyncTimeEntry();
                                     }
                                 }
                             }
@@ -214,7 +214,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
             List<Shared.Business.Services.RequesterReturnModel> requesterReturnObj = new List<Shared.Business.Services.RequesterReturnModel>();
             try
             {
-                string outputJson = string.Empty;
+                string uploadResult = string.Empty;
                 trirrigaTimeEntry = new TrirrigaTimeEntry();
                 // Every field is packed into one request: the first entry sets each field, and
                 // every later entry appends "|" plus its value, so position N in each field
@@ -317,15 +317,15 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                         else trirrigaTimeEntry.WeekEndTimeEntryFlag = trirrigaTimeEntry.WeekEndTimeEntryFlag + "|" + Items[i].WeekEndTimeEntryFlag;
                     }
                 }
-                using (Shared.Business.Services.TimeEntryTrirrigaService TimeEntryTrirrigaService = new Shared.Business.Services.TimeEntryTrirrigaService())
+                using (Shared.Business.Services.TimeEntryTrirrigaService service = new Shared.Business.Services.TimeEntryTrirrigaService())
                 {
                     // An empty string means every entry was saved; "Failed" means some are still
                     // only on the phone.
-                    requesterReturnObj = TimeEntryTrirrigaService.ProcessTimeSheetEntry(trirrigaTimeEntry, true, null, true);
+                    requesterReturnObj = service.ProcessTimeSheetEntry(trirrigaTimeEntry, true, null, true);
                     if (requesterReturnObj == null || requesterReturnObj.Any(x => x.Status != "Successful"))
-                        outputJson = "Failed";
+                        uploadResult = "Failed";
                 }
-                return outputJson;
+                return uploadResult;
             }
             catch (Exception ex)
             {
@@ -352,9 +352,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                         ids = ids + "," + recordIds[i].ToString();
                     }
                 }
-                using (Shared.Business.Services.TimeEntryTrirrigaService TimeEntryTrirrigaService = new Shared.Business.Services.TimeEntryTrirrigaService())
+                using (Shared.Business.Services.TimeEntryTrirrigaService service = new Shared.Business.Services.TimeEntryTrirrigaService())
                 {
-                    TimeEntryTrirrigaService.MultipleDeleteTimeSheetEntry(ids, true);
+                    service.MultipleDeleteTimeSheetEntry(ids, true);
                 }
             }
             catch (Exception ex)
