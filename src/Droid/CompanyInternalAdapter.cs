@@ -64,7 +64,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 {
                     holder = new CompanyInternalAdapterViewHolder();
 
-                    global::Android.Views.LayoutInflater inflater = (global::Android.Views.LayoutInflater)App.activity.GetSystemService(global::Android.Content.Context.LayoutInflaterService).JavaCast<global::Android.Views.LayoutInflater>();
+                    global::Android.Views.LayoutInflater inflater = App.activity.GetSystemService(global::Android.Content.Context.LayoutInflaterService).JavaCast<global::Android.Views.LayoutInflater>();
 
                     view = inflater.Inflate(Resource.Layout.InternalHolderListHolder, parent, false);
                     holder.Data = view.FindViewById<TextView>(Resource.Id.textView1);

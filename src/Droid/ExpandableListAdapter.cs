@@ -96,9 +96,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
         public override Java.Lang.Object GetGroup(int groupPosition)
         {
-            // Title is cast straight to a Java object. This cast only works if Title is already a
-            // Java-compatible type.
-            return (Java.Lang.Object)_listDataHeader[groupPosition].Title;
+            return _listDataHeader[groupPosition].Title;
         }
 
         public override Java.Lang.Object GetChild(int groupPosition, int childPosition)
@@ -337,7 +335,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 EditText et = (EditText)sender;
                 et.SetSelection(et.Text.Length);
 
-                InputMethodManager ime = (InputMethodManager)((Global)Android.App.Application.Context).GetSystemService(Context.InputMethodService);
+                InputMethodManager ime = (InputMethodManager)Android.App.Application.Context.GetSystemService(Context.InputMethodService);
                 ime.ShowSoftInput(et, ShowFlags.Implicit);
 
             }
@@ -614,8 +612,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 if (et.Text.Length > 40)
                 {
                     (Android.App.Application.Context as Global).ShowToastMessageHere("Comments should not exceed 35 characters", true);
-                    string s = et.Text;
-                    et.Text = s.Substring(0, 40);
+                    et.Text = et.Text.Substring(0, 40);
 
                 }
 

@@ -283,7 +283,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 									// login screen starts, then FinishAffinity closes the rest of
 									// the task's activities.
 									myProfileVM.ClearUserSpecificDBCommand.Execute(null);
-									((Global)ApplicationContext).InitializedAllGlobalVariable();
+									InitializedAllGlobalVariable();
 									Shared.App.activity.StartActivity(new Intent(Shared.App.activity, typeof(LoginActivity)));
 									Shared.App.activity.FinishAffinity();
 								}
@@ -410,7 +410,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 			}
 			catch (Exception ex)
 			{
-				((Global)Application.Context.ApplicationContext).LogException(ex, "AppendMessageNotification");
+				LogException(ex, "AppendMessageNotification");
 			}
 		}
 	}

@@ -223,7 +223,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
             try
             {
                 MenuInflater.Inflate(Resource.Menu.action_menu, menu);
-                View view = (View)menu.FindItem(Resource.Id.profileMenuAction).ActionView;
+                View view = menu.FindItem(Resource.Id.profileMenuAction).ActionView;
                 profileNameTxtView = view.FindViewById<TextView>(Resource.Id.nav_header_user_name);
                 GetUserInitials();
                 profileNameTxtView.Click += ProfileNameTxtView_Click;

@@ -25,7 +25,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 // This sleep runs on the UI thread before the animation starts, so the splash
                 // screen is held for one second.
                 System.Threading.Thread.Sleep(1000);
-                ((AnimationDrawable)SplashActivity.loader_anim).Run();
+                SplashActivity.loader_anim.Run();
             }
             catch (System.Exception ex)
             {

@@ -223,10 +223,10 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     sfCalendar.MaxDate = endDate;
 
                     sfCalendar.DrawMonthCell += SfCalendar_DrawMonthCell;
-                    sfCalendar.HeaderTextColor = (int)Android.Graphics.Color.Rgb(8, 40, 88);
+                    sfCalendar.HeaderTextColor = Android.Graphics.Color.Rgb(8, 40, 88);
                     sfCalendar.HeaderTextSize = 14;
                     sfCalendar.HeaderHeight = 70;
-                    sfCalendar.HeaderBackgroundColor = (int)Android.Graphics.Color.Rgb(242, 251, 255);
+                    sfCalendar.HeaderBackgroundColor = Android.Graphics.Color.Rgb(242, 251, 255);
                     sfCalendar.HeaderFontAttributes = Android.Graphics.Typeface.DefaultBold;
                     sfCalendar.VerticalFadingEdgeEnabled = false;
 
@@ -235,12 +235,12 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     monthViewLabelSetting.DayFormat = "E";
 
                     MonthViewSettings monthViewSettings = new MonthViewSettings();
-                    monthViewSettings.DateSelectionColor = (int)Android.Graphics.Color.Transparent;
-                    monthViewSettings.BorderColor = (int)Android.Graphics.Color.Rgb(193, 204, 218);
+                    monthViewSettings.DateSelectionColor = Android.Graphics.Color.Transparent;
+                    monthViewSettings.BorderColor = Android.Graphics.Color.Rgb(193, 204, 218);
                     sfCalendar.SetBackgroundColor(Android.Graphics.Color.Rgb(242, 251, 255));
                     monthViewSettings.DayLabelTextAlignment = Com.Syncfusion.Calendar.Enums.DayLabelTextAlignment.Center;
                     monthViewSettings.DayHeight = 80;
-                    monthViewSettings.BorderColor = (int)Android.Graphics.Color.Transparent;
+                    monthViewSettings.BorderColor = Android.Graphics.Color.Transparent;
 
                     
                     monthViewSettings.MonthViewLabelSetting = monthViewLabelSetting;
@@ -311,9 +311,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     {
                         var data = ((Global)ApplicationContext).FromUnixTime(e.P1.TimeInMillis);
 
-                        var year = data.Year;
                         var month = data.Month;
-                        var day = data.Day;
                         var dow = data.DayOfWeek;
 
                         // Only past dates qualify. Today and future days never open the form.
@@ -354,7 +352,6 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                 var data = ((Global)ApplicationContext).FromUnixTime(e.P1.Date.TimeInMillis);
 
-                var year = data.Year;
                 var month = data.Month;
                 var day = data.Day;
                 var dow = data.DayOfWeek;

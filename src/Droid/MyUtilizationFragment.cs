@@ -304,7 +304,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         
                         floatButton.ShowButtonInMenu(true);
                         floatButton.LabelText = item.LegendText + " - " + item.AvgHrs + "%";
-                        floatButton.ColorNormal = (int)item.LegendColor;
+                        floatButton.ColorNormal = item.LegendColor;
 
                         floatingLabel.Text = item.AvgHrs;
                         floatButton.LayoutParameters = new ViewGroup.LayoutParams(

@@ -21,8 +21,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 _fileDetails.Name = App.UserDetails.User.UserName + "_Profile.png";
                 _fileDetails.PeoplerecordId = App.UserDetails.User.RecordId;
 
-                var filePath = Constants.FTP_FTPUrl + _fileDetails.Name;
-
                 var sftp = new SftpClient(Constants.FTP_FTPUrl, Constants.FTP_UserName, Constants.FTP_Password);
                 sftp.Connect();
                 sftp.WriteAllBytes(Constants.FTP_FOLDER_NAME + _fileDetails.Name, _fileDetails.File);

@@ -265,7 +265,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 if (App.AllocatedProjectList != null && App.AllocatedProjectList.Count != 0)
                 {
                     DateTime seldate;
-                    seldate = new DateTime();
                     DateTime.TryParse(SelectedDate, out seldate);
                     // An allocation must match the name and cover the selected day. If
                     // SelectedDate does not parse, seldate is DateTime.MinValue and no normal
@@ -321,7 +320,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             {
                 AlertMessage = string.Empty;
                 DateTime todayDate;
-                todayDate = new DateTime();
                 // An unparsable date leaves todayDate at DateTime.MinValue. That is earlier than
                 // any Friday, so it is stepped forward like any other weekday.
                 DateTime.TryParse(selectedDate, out todayDate);
@@ -341,8 +339,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 {
                     if (todayDate.Date < thisFriday)
                     {
-                        string myDate = todayDate.ToLongDateString();
-
                         if (IsEnableWeekend)
                         {
                             newDate = todayDate.AddDays(1);
@@ -424,7 +420,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             {
                 AlertMessage = string.Empty;
                 DateTime todayDate;
-                todayDate = new DateTime();
                 DateTime.TryParse(currentDate, out todayDate);
                 newDate = new DateTime();
                 int startOfWeek = (int)DayOfWeek.Friday;
@@ -434,8 +429,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 {
                     if (todayDate.Date < thisFriday)
                     {
-                        string myDate = todayDate.ToLongDateString();
-
                         if (IsEnableWeekend)
                         {
                             newDate = todayDate.AddDays(1);
@@ -511,7 +504,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             {
                 AlertMessage = string.Empty;
                 DateTime todayDate;
-                todayDate = new DateTime();
                 // An unparsable date leaves DateTime.MinValue. Stepping back from it throws, and
                 // the catch returns false.
                 DateTime.TryParse(selectedDate, out todayDate);
@@ -523,8 +515,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 DateTime thisSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
                 if (todayDate.Date <= thisSaturday)
                 {
-                    string myDate = todayDate.ToLongDateString();
-
                     if (IsEnableWeekend)
                     {
                         newDate = todayDate.AddDays(-1);
@@ -582,7 +572,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             {
                 AlertMessage = string.Empty;
                 DateTime todayDate;
-                todayDate = new DateTime();
                 DateTime.TryParse(currentDate, out todayDate);
                 newDate = new DateTime();
                 int startOfWeek = (int)DayOfWeek.Saturday;
@@ -590,8 +579,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 DateTime thisSaturday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
                 if (todayDate.Date <= thisSaturday)
                 {
-                    string myDate = todayDate.ToLongDateString();
-
                     if (IsEnableWeekend)
                     {
                         newDate = todayDate.AddDays(-1);
@@ -637,7 +624,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public string SubmitOfflineTimeEntry()
         {
-            RequesterReturnModel requesterReturnModel = new RequesterReturnModel();
             try
             {
                 string validateResult = string.Empty;
@@ -755,7 +741,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
         public string SubmitOnlineTimeEntry()
         {
-            List<RequesterReturnModel> requesterReturnModel = new List<RequesterReturnModel>();
+            List<RequesterReturnModel> requesterReturnModel;
             try
             {
                 string validateResult = string.Empty;
@@ -1015,7 +1001,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         {
             try
             {
-                List<RequesterReturnModel> requesterReturnModel = new List<RequesterReturnModel>();
+                List<RequesterReturnModel> requesterReturnModel;
 
                 using (TimeEntryTrirrigaService service = new TimeEntryTrirrigaService())
                 {
@@ -1055,7 +1041,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         {
             try
             {
-                List<RequesterReturnModel> requesterReturnModel = new List<RequesterReturnModel>();
+                List<RequesterReturnModel> requesterReturnModel;
                 string validateResult = string.Empty;
                 TimeEntryTrirrigaService service = new TimeEntryTrirrigaService();
                 requesterReturnModel = service.MultipleDeleteTimeSheetEntry(deletedRecordIds, false);
@@ -1179,7 +1165,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                 if (deleteObject != null && deleteObject.Count != 0)
                                 {
                                     TimeEntry objTimeEntry = deleteObject[0];
-                                    objTimeEntry.RecordId = deleteObject[0].RecordId;
                                     // Offline, the entry leaves the in-memory list but is written
                                     // to the local store marked deleted, inactive and pending
                                     // sync, and App.isLocallyDeleted is raised.
@@ -1341,7 +1326,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             if (objDeleteData != null && objDeleteData.Count != 0)
                             {
                                 TimeEntry objTimeEntry = objDeleteData[0];
-                                objTimeEntry.RecordId = objDeleteData[0].RecordId;
                                 // Offline, the entry is stamped with the selected day before it is
                                 // stored as deleted and pending sync.
                                 if (!string.IsNullOrEmpty(SelectedDate))
@@ -1457,8 +1441,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 }
                 else
                 {
-                    DateTime todayDate = new DateTime();
-                    todayDate = DateTime.Now.Date;
+                    DateTime todayDate = DateTime.Now.Date;
                     bool isValidDate = validateServerDate();
                     if (string.IsNullOrEmpty(SelectedDate))
                     {
@@ -1580,8 +1563,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 }
                 if (App.AllocatedProjectList != null && App.AllocatedProjectList.Count != 0)
                 {
-                    DateTime todayDate = new DateTime();
-                    todayDate = new DateTime();
+                    DateTime todayDate;
                     DateTime.TryParse(SelectedDate, out todayDate);
 
                     // A project with several allocations covering the day appears once per

@@ -211,7 +211,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
         TrirrigaTimeEntry trirrigaTimeEntry;
         public string SubmitOfflineTimeEntryToTrirriga(List<TimeEntry> Items)
         {
-            List<Shared.Business.Services.RequesterReturnModel> requesterReturnObj = new List<Shared.Business.Services.RequesterReturnModel>();
+            List<Shared.Business.Services.RequesterReturnModel> requesterReturnObj;
             try
             {
                 string uploadResult = string.Empty;

@@ -36,7 +36,7 @@ namespace Android.Graphics
             return new Color(unchecked((int)Convert.ToUInt32(hex, 16)));
         }
 
-        public static explicit operator int(Color color) => color.argb;
+        public static implicit operator int(Color color) => color.argb;
 
         public override string ToString() => A == 0 ? "transparent" : A == 255 ? $"#{R:x2}{G:x2}{B:x2}" : $"#{A:x2}{R:x2}{G:x2}{B:x2}";
     }

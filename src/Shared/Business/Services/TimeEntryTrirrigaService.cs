@@ -45,7 +45,6 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
             string recordId = "0";
             try
             {
-                objTimeEntry = new TrirrigaTimeEntry();
                 objTimeEntry = item;
                 timeEntryUpdate = isUpdate;
                 string date = item.Date.Replace("-", "/");
@@ -263,8 +262,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                         //below code is used to create new time entry
                                         if (objTimeEntry.Comment != null)
                                         {
-                                            string tempComment = timeEntry.Comment.Replace("{0997}", "|");
-                                            timeEntry.Comment = tempComment;
+                                            timeEntry.Comment = timeEntry.Comment.Replace("{0997}", "|");
                                         }
 
                                         if (App.TimeEntryList != null)
@@ -281,8 +279,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                         //below code is used to update offline entry
                                         if (objTimeEntry.Comment != null)
                                         {
-                                            string tempComment = timeEntry.Comment.Replace("{0997}", "|");
-                                            timeEntry.Comment = tempComment;
+                                            timeEntry.Comment = timeEntry.Comment.Replace("{0997}", "|");
                                         }
 
                                         OptDatabaseService.DefaultService.FindDeleteInsertDataInDBAsync(timeEntry, timeEntry.RecordId.Value, long.Parse(objTimeEntry.RecordId.Split('|')[i]));
@@ -307,8 +304,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                                     {
                                                         obj.Comment = objTimeEntry.Comment.Split('|')[i];
 
-                                                        string tempComment = obj.Comment.Replace("{0997}", "|");
-                                                        obj.Comment = tempComment;
+                                                        obj.Comment = obj.Comment.Replace("{0997}", "|");
                                                     }
                                                 }
                                             }
@@ -318,8 +314,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                         //below code is used to update local database
                                         if (objTimeEntry.Comment != null)
                                         {
-                                            string tempComment = timeEntry.Comment.Replace("{0997}", "|");
-                                            timeEntry.Comment = tempComment;
+                                            timeEntry.Comment = timeEntry.Comment.Replace("{0997}", "|");
                                         }
                                         if (App.Locator.TimeEntryVM.Items != null)
                                         {
