@@ -705,7 +705,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         var y = (total * FACTOR);
                         // The total is truncated to two decimals, not rounded. For example, 7.456
                         // becomes 7.45.
-                        total = (Math.Truncate(Convert.ToDecimal(y)) / 100);
+                        total = (Math.Truncate(Convert.ToDecimal(y)) / FACTOR);
 
                         Vm.TotalHours = total.ToString() + " Hrs";
 
@@ -832,7 +832,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                                         var total = Vm.Items?.Sum(x => x.TotalHours);
                                         var y = (total * FACTOR);
-                                        total = (Math.Truncate(Convert.ToDecimal(y)) / 100);
+                                        total = (Math.Truncate(Convert.ToDecimal(y)) / FACTOR);
                                         Vm.TotalHours = total.ToString() + " Hrs";
                                     }
                                     else

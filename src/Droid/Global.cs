@@ -229,7 +229,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 				{
 					AlertDialog.Builder builder;
 					// The custom dialog theme is applied only on API 21 and later.
-					if ((int)Build.VERSION.SdkInt >= 21)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 					{
 						builder = new AlertDialog.Builder(Shared.App.activity, Resource.Style.MyDialogTheme);
 					}
@@ -319,7 +319,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 							// The dialog cannot be dismissed by back or outside taps, so the
 							// positive button is the only way out.
 							dialog.SetCancelable(false);
-							if ((int)Build.VERSION.SdkInt < 21) dialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
+							if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop) dialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
 							dialog.Show();
 						}
 						catch (Exception ex)

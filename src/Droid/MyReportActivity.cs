@@ -65,7 +65,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 // highlighting; any other value shows hours and the total.
                 param = Intent.Extras.GetString("page_name");
 
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     upArrow = ResourcesCompat.GetDrawable(Resources, Resource.Drawable.abc_ic_ab_back_material, null);
 
@@ -218,7 +218,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                     endDate.Set(lastDayOfMonth.Date.Year, lastDayOfMonth.Date.Month - 1, lastDayOfMonth.Date.Day);
                     // Days left until Saturday, with Sunday as 0. On a Wednesday (3) this gives 3,
                     // so hours are shown up to the end of the current week.
-                    dayDifference = 6 - (int)DateTime.Now.DayOfWeek;
+                    dayDifference = (int)DayOfWeek.Saturday - (int)DateTime.Now.DayOfWeek;
                     sfCalendar.MinDate = startDate;
                     sfCalendar.MaxDate = endDate;
 

@@ -165,7 +165,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 // Below API 11 plain Execute already runs in parallel, and from 11 on it runs
                 // tasks one at a time, so the executor is named to keep the animation loader from
                 // waiting behind other AsyncTasks.
-                if ((int)Build.VERSION.SdkInt >= 11)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
                     loadAnimation.ExecuteOnExecutor(AsyncTask.ThreadPoolExecutor);
                 else
                     loadAnimation.Execute();

@@ -326,10 +326,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 // newDate is reset first. A refusal before the step leaves DateTime.MinValue,
                 // while a refusal from the month check leaves the computed day in place.
                 newDate = new DateTime();
-                // DayOfWeek counts Sunday as 0, so 5 is Friday and startOfSaturday is the Friday
-                // of the current Sunday-to-Saturday week. On a Wednesday diff is 2, on a Saturday
-                // -1, on a Sunday 5.
-                int startOfWeek = 5;
+                // thisFriday is the Friday of the current Sunday-to-Saturday week. On a
+                // Wednesday diff is 2, on a Saturday -1, on a Sunday 5.
+                int startOfWeek = (int)DayOfWeek.Friday;
                 int diff = startOfWeek - (int)DateTime.Now.DayOfWeek;
                 DateTime thisFriday = DateTime.Now.Date.AddDays(diff == 0 ? 0 : diff);
                 // Before that Friday the step is one day, or Friday to Monday when weekends are
@@ -376,9 +375,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     // refused.
                     if (newDate.Date.Month > (DateTime.Now.Date.Month - 3) && newDate.Date.Month <= DateTime.Now.Date.Month)
                     {
-                        // Values 0 to 5 are Sunday to Friday, so only a Saturday target skips the
-                        // validateServerDate result.
-                        if ((int)newDate.DayOfWeek <= 5)
+                        // Only a Saturday target skips the validateServerDate result.
+                        if (newDate.DayOfWeek <= DayOfWeek.Friday)
                         {
                             if (isValidServerDate)
                                 return true;
@@ -462,7 +460,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     bool isValidServerDate = validateServerDate();
                     if (newDate.Date.Month > (DateTime.Now.Date.Month - 3) && newDate.Date.Month <= DateTime.Now.Date.Month)
                     {
-                        if ((int)newDate.DayOfWeek <= 5)
+                        if (newDate.DayOfWeek <= DayOfWeek.Friday)
                         {
                             if (isValidServerDate)
                                 return true;

@@ -357,6 +357,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Honeycomb = 11,
         Lollipop = 21,
         P = 28
     }
