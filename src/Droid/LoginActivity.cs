@@ -89,8 +89,8 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 
                                     if (loginResponse != null && loginResponse.Data!=null)
                                     {
-                                        var UserDetails = JsonConvert.DeserializeObject<UserDetails>(loginResponse.Data);
-                                        App.UserDetails = new LoginResult { User = UserDetails };
+                                        var user = JsonConvert.DeserializeObject<UserDetails>(loginResponse.Data);
+                                        App.UserDetails = new LoginResult { User = user };
                                         GenericMethods.DownloadCommonTables();
                                         GenericMethods.DownloadUserSpecificTables();
                                     }

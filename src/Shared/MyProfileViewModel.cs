@@ -120,9 +120,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 {
                     try
                     {
-                        OptDatabaseService.DefaultService.DeleteAllTableDBAsync<TimeEntry>();
-                        OptDatabaseService.DefaultService.DeleteAllTableDBAsync<AllocatedProject>();
-                        OptDatabaseService.DefaultService.DeleteAllTableDBAsync<DeletedTimeEntry>();
+                        OptDatabaseService.DefaultService.DeleteAllTableDB<TimeEntry>();
+                        OptDatabaseService.DefaultService.DeleteAllTableDB<AllocatedProject>();
+                        OptDatabaseService.DefaultService.DeleteAllTableDB<DeletedTimeEntry>();
                     }
                     catch (System.Exception ex)
                     {

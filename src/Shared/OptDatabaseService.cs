@@ -150,7 +150,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// Inserts only when no row with this RecordId exists. An existing row is left unchanged,
         /// and the method returns true in both cases.
         /// </summary>
-        public bool InsertDataInDBAsync(TimeEntry data)
+        public bool InsertDataInDB(TimeEntry data)
         {
             try
             {
@@ -164,7 +164,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDBAsync");
+                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDB");
                 return false;
             }
         }
@@ -172,7 +172,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// Accepts any mapped table object. The row's primary key decides whether it replaces an
         /// existing row.
         /// </summary>
-        public bool InsertUpdateDataInDBAsync(object data)
+        public bool InsertUpdateDataInDB(object data)
         {
             try
             {
@@ -184,7 +184,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDBAsync");
+                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDB");
                 return false;
             }
         }
@@ -193,7 +193,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// server id is set afterwards, before the row is written again. The caller's object ends
         /// up holding serverRecordId.
         /// </summary>
-        public void FindDeleteInsertDataInDBAsync(TimeEntry data, long serverRecordId, long OfflineRecordId)
+        public void FindDeleteInsertDataInDB(TimeEntry data, long serverRecordId, long OfflineRecordId)
         {
             try
             {
@@ -207,13 +207,13 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDBAsync");
+                GenericMethods.SendCrashedMail(ex, "InsertUpdateDataInDB");
             }
         }
         /// <summary>
         /// Removes by the object's primary key. A row that doesn't exist still returns true.
         /// </summary>
-        public bool DeleteDataInDBAsync(object data)
+        public bool DeleteDataInDB(object data)
         {
             try
             {
@@ -232,7 +232,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
         /// <summary>
         /// id has to match T's primary key type, for example long? for TimeEntry.
         /// </summary>
-        public bool DeleteDataByPrimaryKeyInDBAsync<T>(object id)where T : class
+        public bool DeleteDataByPrimaryKeyInDB<T>(object id)where T : class
         {
             try
             {
@@ -244,14 +244,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "DeleteDataByPrimaryKeyInDBAsync");
+                GenericMethods.SendCrashedMail(ex, "DeleteDataByPrimaryKeyInDB");
                 return false;
             }
         }
         /// <summary>
         /// Clears every row of T while keeping the table itself.
         /// </summary>
-        public bool DeleteAllTableDBAsync<T>() where T : class
+        public bool DeleteAllTableDB<T>() where T : class
         {
             try
             {
@@ -263,7 +263,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
             }
             catch (Exception ex)
             {
-                GenericMethods.SendCrashedMail(ex, "DeleteDataByPrimaryKeyInDBAsync");
+                GenericMethods.SendCrashedMail(ex, "DeleteDataByPrimaryKeyInDB");
                 return false;
             }
         }

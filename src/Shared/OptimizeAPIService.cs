@@ -33,7 +33,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     // Update Local Data Base
                     foreach (var item in _groupTaskList)
                     {
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(item);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(item);
                     }
 
                     _groupTaskList = OptDatabaseService.DefaultService.db.Table<GroupTask>().ToList();
@@ -77,7 +77,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 
                     // Update Local Data Base
                     foreach (var item in _groupTaskTypeList)
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(item);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(item);
 
                     _groupTaskTypeList = OptDatabaseService.DefaultService.db.Table<TaskType>().ToList();
                 }
@@ -127,7 +127,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             item.Billability = Constants.Others_Message;
                         else
                             item.Billability = Constants.Non_Billable_Message;
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(item);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(item);
                     }
 
                     _commonProjectList = OptDatabaseService.DefaultService.db.Table<Project>().ToList();
@@ -173,7 +173,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     // Update Local Data Base
                     foreach (var item in _allocatedProjectList)
                     {
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(item);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(item);
                     }
 
                     _allocatedProjectList = OptDatabaseService.DefaultService.PullFromLocalDBWithQuery<AllocatedProject>(Constants.Get_Allocated_Projects_Query, "");
@@ -220,7 +220,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     foreach (var item in _timeEntryList)
                     {
                         item.IsOfflineSync = false;
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(item);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(item);
                     }
 
                     _timeEntryList = OptDatabaseService.DefaultService.PullFromLocalDBWithQuery<TimeEntry>(Constants.Get_Time_Entry_Query, "");
@@ -263,10 +263,10 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                     {
                         var deletedTE = deletedTERecordList.Where(x => x.LastModifiedDate == deletedTERecordList.Max(y => y.LastModifiedDate)).FirstOrDefault();
                         deletedTE.ID = 1;
-                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(deletedTE);
+                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(deletedTE);
                         foreach (var item in deletedTERecordList)
                         {
-                            OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDBAsync<TimeEntry>(item.RecordId);
+                            OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDB<TimeEntry>(item.RecordId);
                         }
                     }
                 }
@@ -292,9 +292,9 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                 dueTimeEntryUri.Append(Constants.DUE_TIME_ENTRY_COUNT);
 
                 //API Call
-                var aPIResponseModel = GenericMethods.GetResponseFromServer<DueTimeEntryCount>(dueTimeEntryUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
-                if (aPIResponseModel != null && aPIResponseModel.Count > 0)
-                    _dueTimeEntryCount = aPIResponseModel.First();
+                var dueEntryCounts = GenericMethods.GetResponseFromServer<DueTimeEntryCount>(dueTimeEntryUri.ToString(), null, OptimizeEnums.HttpVerb.GET, true);
+                if (dueEntryCounts != null && dueEntryCounts.Count > 0)
+                    _dueTimeEntryCount = dueEntryCounts.First();
                 else
                     _dueTimeEntryCount.Data = "0";
             }

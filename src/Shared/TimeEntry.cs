@@ -5,7 +5,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
 {
     /// <summary>
     /// Local copy of a time entry. RecordId is the primary key, so an entry made offline needs a
-    /// temporary id until the server assigns one (see FindDeleteInsertDataInDBAsync).
+    /// temporary id until the server assigns one (see FindDeleteInsertDataInDB).
     /// </summary>
     public class TimeEntry
     {

@@ -700,14 +700,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                             // row's index is added, so rows saved in the same hundredth of a
                             // second still get different ids.
                             timeEntry.RecordId = long.Parse(DateTime.UtcNow.ToString("yyyy MM dd HH mm ss ff").Replace(" ", String.Empty)) + index;
-                            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(timeEntry);
+                            OptDatabaseService.DefaultService.InsertUpdateDataInDB(timeEntry);
                             App.TimeEntryList.Add(timeEntry);
                             Items[index].TimeEntryList[0] = timeEntry;
                         }
                         else
                         {
                             timeEntry.RecordId = Items[index].TimeEntryList[0].RecordId;
-                            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(timeEntry);
+                            OptDatabaseService.DefaultService.InsertUpdateDataInDB(timeEntry);
 
                             // The in-memory entry with the same RecordId is updated field by
                             // field. timeEntry itself is not added to the list.
@@ -1136,7 +1136,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                     App.TimeEntryList.Remove(item);
                                     item.IsActive = false;
                                     item.IsOfflineSync = false;
-                                    OptDatabaseService.DefaultService.DeleteDataInDBAsync(item);
+                                    OptDatabaseService.DefaultService.DeleteDataInDB(item);
                                 }
                             }
                             Items.Clear();
@@ -1171,7 +1171,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                     objTimeEntry.Deleted = true;
                                     App.isLocallyDeleted = true;
                                     App.TimeEntryList.Remove(objTimeEntry);
-                                    OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(objTimeEntry);
+                                    OptDatabaseService.DefaultService.InsertUpdateDataInDB(objTimeEntry);
                                 }
                             }
                         }
@@ -1289,7 +1289,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                         if (entryDict != null && entryDict.Count != 0)
                                             entryDict.RemoveAt(index);
                                         App.TimeEntryList.Remove(objTimeEntry);
-                                        OptDatabaseService.DefaultService.DeleteDataInDBAsync(objTimeEntry);
+                                        OptDatabaseService.DefaultService.DeleteDataInDB(objTimeEntry);
                                         Items.RemoveAt(index);
                                         resultData = true;
                                     }
@@ -1341,7 +1341,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared
                                 objTimeEntry.Deleted = true;
                                 App.TimeEntryList.Remove(objTimeEntry);
                                 App.isLocallyDeleted = true;
-                                OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(objTimeEntry);
+                                OptDatabaseService.DefaultService.InsertUpdateDataInDB(objTimeEntry);
 
                             }
                             Items.RemoveAt(index);

@@ -45,9 +45,9 @@ namespace Optimize.Tests
             var onServer = Phone.Store.Entries.First(e => e.PeopleRecordId == 1001);
             var local = Local(onServer.RecordId);
             local.Deleted = local.IsOfflineSync = true;
-            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(local);
+            OptDatabaseService.DefaultService.InsertUpdateDataInDB(local);
             const long phoneOnly = 2026121409300000;
-            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(new TimeEntry { RecordId = phoneOnly, Date = DateTime.Today, Deleted = true, IsOfflineSync = true });
+            OptDatabaseService.DefaultService.InsertUpdateDataInDB(new TimeEntry { RecordId = phoneOnly, Date = DateTime.Today, Deleted = true, IsOfflineSync = true });
 
             var delete = Assert.Single(Phone.Requests(() => device.Do("network on")), r => r.Contains("action=deleteMultipleTimeEntry"));
             Assert.Contains("recordIds=" + onServer.RecordId, delete);
@@ -61,7 +61,7 @@ namespace Optimize.Tests
         public void TheLocalEntries_AreClearedAndFetchedAgain_TwelveHoursAfterTheLastUse()
         {
             var device = Phone.SignedIn();
-            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(new TimeEntry { RecordId = 77, Date = DateTime.Today, Comment = "not on the server" });
+            OptDatabaseService.DefaultService.InsertUpdateDataInDB(new TimeEntry { RecordId = 77, Date = DateTime.Today, Comment = "not on the server" });
             App.LastOptimizeUseDate = DateTime.UtcNow.AddHours(-11).ToString();
             device.Do("tap my_report_layout_QF");
             device.Do("back");
@@ -81,7 +81,7 @@ namespace Optimize.Tests
         {
             var device = Phone.SignedIn();
             const long offline = 2026121409300001;
-            OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(new TimeEntry { RecordId = offline, Date = DateTime.Today, Hours = 2, Comment = "Offline work", IsOfflineSync = true });
+            OptDatabaseService.DefaultService.InsertUpdateDataInDB(new TimeEntry { RecordId = offline, Date = DateTime.Today, Hours = 2, Comment = "Offline work", IsOfflineSync = true });
             App.LastOptimizeUseDate = DateTime.UtcNow.AddHours(-13).ToString();
             device.Do("tap my_report_layout_QF");
             lock (Phone.Store)

@@ -60,12 +60,12 @@ namespace Optimize.Tests
                     File.Delete(file);
                 Environment.SetEnvironmentVariable("HOME", DataDir);
                 var db = OptDatabaseService.DefaultService;
-                db.DeleteAllTableDBAsync<GroupTask>();
-                db.DeleteAllTableDBAsync<TaskType>();
-                db.DeleteAllTableDBAsync<Project>();
-                db.DeleteAllTableDBAsync<AllocatedProject>();
-                db.DeleteAllTableDBAsync<TimeEntry>();
-                db.DeleteAllTableDBAsync<DeletedTimeEntry>();
+                db.DeleteAllTableDB<GroupTask>();
+                db.DeleteAllTableDB<TaskType>();
+                db.DeleteAllTableDB<Project>();
+                db.DeleteAllTableDB<AllocatedProject>();
+                db.DeleteAllTableDB<TimeEntry>();
+                db.DeleteAllTableDB<DeletedTimeEntry>();
             }
             NewProcess();
             var device = Device.Start(typeof(Global).Assembly, DataDir);

@@ -88,7 +88,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                           {
                                               foreach (var item in deletedFromApi)
                                               {
-                                                  OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDBAsync<TimeEntry>(item);
+                                                  OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDB<TimeEntry>(item);
                                               }
                                           }
                                           // This runs even when the filter leaves no ids, and in
@@ -105,8 +105,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                       // a change of the device culture does not break the parse.
                                       if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate, CultureInfo.InvariantCulture)).TotalHours >= 12 && App.NetworkStatus && string.IsNullOrEmpty(uploadResult))
                                       {
-                                          OptDatabaseService.DefaultService.DeleteAllTableDBAsync<TimeEntry>();
-                                          OptDatabaseService.DefaultService.DeleteAllTableDBAsync<DeletedTimeEntry>();
+                                          OptDatabaseService.DefaultService.DeleteAllTableDB<TimeEntry>();
+                                          OptDatabaseService.DefaultService.DeleteAllTableDB<DeletedTimeEntry>();
                                           App.LastOptimizeUseDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                                           ((Droid.Global)App.activity.ApplicationContext).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
                                       }
@@ -170,8 +170,8 @@ namespace ZenneTia.TordaBex.Optimize.Shared.ViewModel
                                 // that clear happens.
                                 if (!string.IsNullOrEmpty(App.LastOptimizeUseDate) && (DateTime.UtcNow - DateTime.Parse(App.LastOptimizeUseDate, CultureInfo.InvariantCulture)).TotalHours >= 12 && App.NetworkStatus)
                                 {
-                                    OptDatabaseService.DefaultService.DeleteAllTableDBAsync<TimeEntry>();
-                                    OptDatabaseService.DefaultService.DeleteAllTableDBAsync<DeletedTimeEntry>();
+                                    OptDatabaseService.DefaultService.DeleteAllTableDB<TimeEntry>();
+                                    OptDatabaseService.DefaultService.DeleteAllTableDB<DeletedTimeEntry>();
                                     App.LastOptimizeUseDate = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
                                     ((Droid.Global)App.activity.ApplicationContext).user_details.Edit().PutString("LastOptimizeUseDate", App.LastOptimizeUseDate).Commit();
 

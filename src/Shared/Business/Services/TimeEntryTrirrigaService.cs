@@ -271,7 +271,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                         if (App.Locator.TimeEntryVM.Items != null)
                                             App.Locator.TimeEntryVM.Items[i].TimeEntryList[0] = timeEntry;
 
-                                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(timeEntry);
+                                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(timeEntry);
                                     }
                                     else if (isOffline) //update an offline entry
                                     {
@@ -282,7 +282,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                             timeEntry.Comment = timeEntry.Comment.Replace("{0997}", "|");
                                         }
 
-                                        OptDatabaseService.DefaultService.FindDeleteInsertDataInDBAsync(timeEntry, timeEntry.RecordId.Value, long.Parse(objTimeEntry.RecordId.Split('|')[i]));
+                                        OptDatabaseService.DefaultService.FindDeleteInsertDataInDB(timeEntry, timeEntry.RecordId.Value, long.Parse(objTimeEntry.RecordId.Split('|')[i]));
                                     }
                                     else //update online entry
                                     {
@@ -321,7 +321,7 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                                             timeEntry.RecordId = App.Locator.TimeEntryVM.Items[i].TimeEntryList[0].RecordId;
                                             App.Locator.TimeEntryVM.Items[i].TimeEntryList[0] = timeEntry;
                                         }
-                                        OptDatabaseService.DefaultService.InsertUpdateDataInDBAsync(timeEntry);
+                                        OptDatabaseService.DefaultService.InsertUpdateDataInDB(timeEntry);
                                     }
                                 }
                                 else
@@ -337,14 +337,14 @@ namespace ZenneTia.TordaBex.Optimize.Shared.Business.Services
                             {
                                 if (obj.Status == "Successful")
                                 {
-                                    OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDBAsync<TimeEntry>(obj.RecordId);
+                                    OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDB<TimeEntry>(obj.RecordId);
                                 }
                                 else if (obj.Status == "Error" && (obj.RecordId.ToString().Length == 16))
                                 {
                                     //This else-if condition will be used to test whether the webservice failed due to the same ID is already exisiting in database or not
                                     //If the Status is failed and the RecordId(DateTicks) with which the updation is failed will be of length 16, then delete the corresponding record from databse
                                     //This occurs because the ID which we are currently using might have already been updated successfully before when something got interrupted during network connection
-                                    OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDBAsync<TimeEntry>(obj.RecordId);
+                                    OptDatabaseService.DefaultService.DeleteDataByPrimaryKeyInDB<TimeEntry>(obj.RecordId);
                                 }
                             }
                         }
