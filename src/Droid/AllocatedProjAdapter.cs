@@ -134,7 +134,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                 TextView txtEnDate = (TextView)alertDialog.FindViewById(Resource.Id.tvEn);
                 TextView txtDD = (TextView)alertDialog.FindViewById(Resource.Id.tvDDText);
 
-                DateTime dt = new DateTime();
+                DateTime dt;
                 DateTime.TryParse(Vm.SelectedDate, out dt);
 
 

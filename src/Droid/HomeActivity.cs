@@ -114,7 +114,7 @@ namespace ZenneTia.TordaBex.Optimize.Droid
                         {
                             App.DueEntryCount = new DueTimeEntryCount();
 
-                            DueTimeEntryCount objDueEntryCount = new DueTimeEntryCount();
+                            DueTimeEntryCount objDueEntryCount;
 
                             if (App.NetworkStatus)
                             {

@@ -90,21 +90,6 @@ namespace ZenneTia.TordaBex.Optimize.Droid
 				// This value must stay different from the due-date tile's "DueDate" so
 				// MyReportActivity can tell the two apart.
 				my_report_layout.ContentDescription = "MyReport";
-				var quick_links_data_list = new List<QuickLinksData>
-				{
-					new QuickLinksData { 
-						Name = "Time Entry", Image = Resource.Mipmap.Menu_Icon
-					},
-					new QuickLinksData { 
-						Name = "My Reports", Image = Resource.Mipmap.Menu_Icon
-					},
-					new QuickLinksData { 
-						Name = "Due Time Entry", Image = Resource.Mipmap.Menu_Icon
-					},
-					new QuickLinksData { 
-						Name = "My Profile", Image = Resource.Mipmap.Menu_Icon
-					},
-				};
 				// These are stored in static fields so code outside the fragment can update the
 				// due count. They hold this fragment's views until OnDetach clears them.
 				dueCountLayout = view.FindViewById<LinearLayout>(Resource.Id.due_count_layout_QF);

@@ -132,7 +132,6 @@ namespace ZenneTia.TordaBex.Optimize.Droid
         public partial class Mipmap
         {
             public const int icon = 2131099648;
-            public const int Menu_Icon = 2131099649;
         }
 
         public partial class String
